@@ -1,0 +1,31 @@
+using System;
+
+[Serializable]
+public class GetProgress_body
+{
+    public int succ;
+    public string errorMsg;
+    public int finished;
+    public int percent;
+    public string inputPsdUrl;
+    public string fbxUrl;
+    public string faceUrl;
+    public string bodyUrl;
+}
+
+[Serializable]
+public class GetProgress
+{
+    public int code;
+    public string msg;
+    public GetProgress_body data;
+
+    /// <summary>
+    /// Keys absent from the JSON leave their fields at default values, so finished and percent read
+    /// as zero.
+    /// </summary>
+    public static GetProgress fromJson(string json)
+    {
+        return UnityEngine.JsonUtility.FromJson<GetProgress>(json);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Component used by its mediator to find the panel object.
+/// </summary>
+public class PanelRecordExpView : MonoBehaviour
+{
+}
