@@ -89,7 +89,7 @@ namespace Login
 
                 public static void OpenProtocol()
                 {
-                        System.Diagnostics.Process.Start("https://www.portal.example/info/#page=agreement");
+                        UnityEngine.Application.OpenURL("https://www.portal.example/info/#page=agreement");
                 }
                
         }

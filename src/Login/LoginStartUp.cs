@@ -21,6 +21,7 @@ namespace Login
                         textUserName.text = UserData.data.user.name;
                         StartCoroutine(LoadAvatar(UserData.data.user.avatar));
 
+                       StartProcess();
                        StartCoroutine(Quit(2));
                 }
 
@@ -43,10 +44,10 @@ namespace Login
                 }
 
                 void StartProcess(){
-                        var parentFolder = (new DirectoryInfo(string.Format("{0}..\\..\\", Application.dataPath))).FullName;
+                        var parentFolder = (new DirectoryInfo(Path.Combine(Application.dataPath, "..") + "/")).FullName;
                         parentFolder = parentFolder.Replace("\\","/");
-                        var menuExe = string.Format("{0}{1}/{1}.exe", parentFolder, "FentaRoVirtualMenu");
-                        var viewExe = string.Format("{0}{1}/{1}.exe", parentFolder, "FentaRoVirtualView");
+                        var menuExe = string.Format("{0}{1}/{1}", parentFolder, "FentaRoVirtualMenu");
+                        var viewExe = string.Format("{0}{1}/{1}", parentFolder, "FentaRoVirtualView");
                         UnityEngine.Debug.Log(menuExe + "\n" + viewExe );
 
                         try{

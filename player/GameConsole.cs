@@ -1,0 +1,148 @@
+// The console: the stand-in's screen, mouse and keyboard (PLAN.md "The console"), one command a line.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+class GameConsole
+{
+    long waitUntil;
+
+    public bool Waiting(long now) { return now < waitUntil; }
+
+    public void Run(string line, long now)
+    {
+        string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return;
+        string rest = words.Length > 1 ? words[1].Trim() : "";
+        switch (words[0])
+        {
+            case "click": Pointer(rest, ConsolePointer.Click); break;
+            case "enter": Pointer(rest, ConsolePointer.Enter); break;
+            case "exit": Pointer(rest, ConsolePointer.Exit); break;
+            case "drag":
+                string[] two = rest.Split(' ', 2);
+                GameObject source = Find(two[0]), target = two.Length > 1 ? Find(two[1].Trim()) : null;
+                if (source != null && target != null) ConsolePointer.Drag(source, target);
+                break;
+            case "set":
+                int cut = rest.LastIndexOf(' ');
+                GameObject go = cut > 0 ? Find(rest.Substring(0, cut)) : null;
+                if (go != null && !ConsolePointer.Set(go, rest.Substring(cut + 1))) Error("nothing to set on " + rest.Substring(0, cut));
+                break;
+            case "key":
+                string[] keys = rest.Split('+', StringSplitOptions.RemoveEmptyEntries);
+                var codes = new List<KeyCode>();
+                foreach (string k in keys)
+                {
+                    if (Enum.TryParse(k, true, out KeyCode code)) codes.Add(code);
+                    else Error("no key " + k);
+                }
+                Input.SetHeld(codes);
+                Desktop.PressKeys(keys);
+                break;
+            case "file": Desktop.NextOpenFile = rest; break;
+            case "context": Context(rest); break;
+            case "wait":
+                if (double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds)) waitUntil = now + (long)(seconds * 1000);
+                else Error("wait takes seconds");
+                break;
+            case "tree":
+                var sb = new StringBuilder();
+                if (rest.Length == 0) foreach (GameObject root in Engine.Roots) Tree(root, 0, sb);
+                else if (Find(rest) is GameObject top) Tree(top, 0, sb);
+                Console.Out.Write(sb.ToString());
+                break;
+            case "quit": Application.Quit(); break;
+            default: Error("unknown command " + words[0]); break;
+        }
+    }
+
+    static void Pointer(string path, Func<GameObject, bool> act)
+    {
+        GameObject go = Find(path);
+        if (go == null) return;
+        if (!go.activeInHierarchy) { Error(path + " is not shown"); return; }
+        act(go);
+    }
+
+    // The method of a component on PATH marked [ContextMenu(ITEM)], run as the inspector's menu does.
+    static void Context(string rest)
+    {
+        foreach (GameObject go in Candidates(rest, out string item))
+        {
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            {
+                foreach (MethodInfo m in mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    var attr = m.GetCustomAttribute<ContextMenu>();
+                    if (attr != null && attr.menuItem == item) { m.Invoke(mb, null); return; }
+                }
+            }
+            Error("no context item " + item + " on the object");
+            return;
+        }
+    }
+
+    // "context PATH ITEM" where PATH and ITEM may both hold spaces: the longest PATH that names an object.
+    static IEnumerable<GameObject> Candidates(string rest, out string item)
+    {
+        for (int cut = rest.LastIndexOf(' '); cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
+        {
+            GameObject go = Lookup(rest.Substring(0, cut));
+            if (go != null) { item = rest.Substring(cut + 1); return new[] { go }; }
+        }
+        item = null;
+        Error("no object in " + rest);
+        return Array.Empty<GameObject>();
+    }
+
+    static GameObject Lookup(string path)
+    {
+        string[] names = path.Split('/');
+        foreach (GameObject root in Engine.Roots)
+        {
+            if (root == null || root.name != names[0]) continue;
+            if (names.Length == 1) return root;
+            Transform t = root.transform.Find(string.Join("/", names, 1, names.Length - 1));
+            if (t != null) return t.gameObject;
+        }
+        return null;
+    }
+
+    static GameObject Find(string path)
+    {
+        GameObject go = Lookup(path);
+        if (go == null) Error("no object at " + path);
+        return go;
+    }
+
+    static void Error(string message) { Console.Out.WriteLine("[Console] " + message); }
+
+    static void Tree(GameObject go, int depth, StringBuilder sb)
+    {
+        if (!go.activeInHierarchy) return;
+        sb.Append(' ', depth * 2).Append(go.name).Append(Shows(go)).Append('\n');
+        for (int i = 0; i < go.transform.childCount; i++) Tree(go.transform.GetChild(i).gameObject, depth + 1, sb);
+    }
+
+    // What an object shows on screen.
+    static string Shows(GameObject go)
+    {
+        var parts = new List<string>();
+        if (go.GetComponent<InputField>() is InputField input) parts.Add("input \"" + input.text + "\"");
+        else if (go.GetComponent<Text>() is Text text) parts.Add("\"" + text.text + "\"");
+        if (go.GetComponent<Toggle>() is Toggle toggle) parts.Add(toggle.isOn ? "on" : "off");
+        if (go.GetComponent<Slider>() is Slider slider) parts.Add("value " + slider.value.ToString(CultureInfo.InvariantCulture));
+        if (go.GetComponent<Dropdown>() is Dropdown dropdown)
+            parts.Add("value " + dropdown.value + (dropdown.captionText != null ? " \"" + dropdown.captionText.text + "\"" : ""));
+        if (go.GetComponent<Image>() is Image image && image.sprite != null) parts.Add("sprite " + image.sprite.name);
+        if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) parts.Add("texture " + raw.texture.width + "x" + raw.texture.height);
+        return parts.Count == 0 ? "" : " [" + string.Join(", ", parts) + "]";
+    }
+}

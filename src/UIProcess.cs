@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>Marks the process that shows the menu.</summary>
+public class UIProcess : MonoBehaviour
+{
+    static UIProcess instance;
+
+    public static UIProcess GetInstance()
+    {
+        if (instance == null)
+        {
+            instance = FindObjectOfType<UIProcess>();
+        }
+        return instance;
+    }
+}

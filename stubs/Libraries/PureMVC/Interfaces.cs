@@ -1,0 +1,50 @@
+// Stand-in for PureMVC's interfaces (classic single-core C# port).
+using System;
+using System.Collections.Generic;
+
+namespace PureMVC.Interfaces
+{
+    public interface INotification
+    {
+        string Name { get; }
+        object Body { get; set; }
+        string Type { get; set; }
+    }
+
+    public interface INotifier
+    {
+        void SendNotification(string notificationName, object body = null, string type = null);
+    }
+
+    public interface ICommand : INotifier
+    {
+        void Execute(INotification notification);
+    }
+
+    public interface IMediator : INotifier
+    {
+        string MediatorName { get; }
+        object ViewComponent { get; set; }
+        IList<string> ListNotificationInterests();
+        void HandleNotification(INotification notification);
+        void OnRegister();
+        void OnRemove();
+    }
+
+    public interface IProxy : INotifier
+    {
+        string ProxyName { get; }
+        object Data { get; set; }
+    }
+
+    public interface IFacade : INotifier
+    {
+        void RegisterMediator(IMediator mediator);
+        IMediator RetrieveMediator(string mediatorName);
+        IMediator RemoveMediator(string mediatorName);
+        bool HasMediator(string mediatorName);
+        void RegisterProxy(IProxy proxy);
+        IProxy RetrieveProxy(string proxyName);
+        void RegisterCommand(string notificationName, Type commandType);
+    }
+}
