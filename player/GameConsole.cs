@@ -102,15 +102,28 @@ class GameConsole
         return Array.Empty<GameObject>();
     }
 
+    // Names from a scene root down; "name#k" is the k-th (from 0) of the children with that name.
     static GameObject Lookup(string path)
     {
         string[] names = path.Split('/');
         foreach (GameObject root in Engine.Roots)
         {
             if (root == null || root.name != names[0]) continue;
-            if (names.Length == 1) return root;
-            Transform t = root.transform.Find(string.Join("/", names, 1, names.Length - 1));
+            Transform t = root.transform;
+            for (int i = 1; t != null && i < names.Length; i++) t = Child(t, names[i]);
             if (t != null) return t.gameObject;
+        }
+        return null;
+    }
+
+    static Transform Child(Transform parent, string name)
+    {
+        int hash = name.LastIndexOf('#'), k = 0;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out k)) name = name.Substring(0, hash);
+        for (int i = 0; i < parent.childCount; i++)
+        {
+            Transform c = parent.GetChild(i);
+            if (c.name == name && k-- == 0) return c;
         }
         return null;
     }

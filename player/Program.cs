@@ -52,11 +52,28 @@ static class Program
             Scenes = scenes,
         });
 
+        // A program started by another one (the launcher starts the View and the Menu) shares its parent's
+        // terminal, so it reads its console from the fifo <data>/console/<program> instead of standard input.
+        bool child = Environment.GetEnvironmentVariable("STUDIO_PARENT") != null;
+        Environment.SetEnvironmentVariable("STUDIO_PARENT", program);
         var commands = new BlockingCollection<string>();
         var reader = new Thread(() =>
         {
-            string line;
-            while ((line = Console.In.ReadLine()) != null) commands.Add(line);
+            string fifo = Path.Combine(data, "console", program);
+            if (child)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(fifo));
+                File.Delete(fifo);
+                mkfifo(fifo, 0x1b6);
+            }
+            do
+            {
+                using (TextReader input = child ? new StreamReader(fifo) : Console.In)
+                {
+                    string line;
+                    while ((line = input.ReadLine()) != null) commands.Add(line);
+                }
+            } while (child);
             commands.CompleteAdding();
         }) { IsBackground = true };
         reader.Start();
@@ -78,6 +95,9 @@ static class Program
         Console.Out.Flush();
         return 0;
     }
+
+    [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+    static extern int mkfifo(string path, int mode);
 
     static string FindAssets(string dir)
     {

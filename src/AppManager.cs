@@ -89,6 +89,7 @@ public class AppManager : MonoBehaviour
     private void InitMDManager()
     {
         m_MDManager = new MDManager();
+        m_MDManager.Init();
     }
 
     private void InitForceUpdateManager()

@@ -40,9 +40,8 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 
 						bsQudongElement.bs_name =tmpsp.sharedMesh.GetBlendShapeName(bsidx);
 						 
-						// A name that matches nothing stays at 52, and after the shift at the end
-						// it becomes 51, which can still fall within the expression array. Chain
-						// order matters because Contains matches substrings.
+						// A name that matches nothing stays at 52, which the shift at the end
+						// leaves alone. Chain order matters because Contains matches substrings.
 						bsQudongElement.idx_bs_use = 52;
 						bsQudongElement.bias = 0;
 						bsQudongElement.gain = 1;
@@ -176,7 +175,7 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 							
 							// Shifts the 1-based table above to 0-based indices, so "BrowsD_L"
 							// drives expression 0.
-							bsQudongElement.idx_bs_use -=1;
+							if (bsQudongElement.idx_bs_use != 52) bsQudongElement.idx_bs_use -=1;
 						}catch(Exception ex){
 							Debug.Log(ex);
 						}

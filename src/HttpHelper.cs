@@ -40,6 +40,10 @@ public static class HttpHelper
         {
             url += (url.Contains("?") ? "&" : "?") + q;
         }
+        if (url.StartsWith("https", StringComparison.OrdinalIgnoreCase))
+        {
+            SetValidation();
+        }
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
         request.Referer = referer;
         request.Timeout = timeout;

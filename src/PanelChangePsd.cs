@@ -348,6 +348,7 @@ public class PanelChangePsd : MonoBehaviour
             // The icon is regenerated before drive is turned back on.
             CdMsg.ProcessSender.Instance.DoProcessCall(new CdMsg.FunCall() { Namespace = "AppMain", className = "RoleManager", MethodName = "genIcon", parameters = new CdMsg.FunParam[] { new CdMsg.FunParam { StringValue = curRole.icon }, new CdMsg.FunParam { Vector3Value = UnityEngine.JsonUtility.ToJson(UnityEngine.Vector3.zero) }, new CdMsg.FunParam { Vector3Value = UnityEngine.JsonUtility.ToJson(UnityEngine.Vector3.zero) }, new CdMsg.FunParam { BoolValue = "true" }, new CdMsg.FunParam { FloatValue = "5" } } });
             CdMsg.ProcessSender.Instance.DoProcessCall(new CdMsg.FunCall() { Namespace = "", className = "AIHandler", MethodName = "SetAllDrive", parameters = new CdMsg.FunParam[] { new CdMsg.FunParam { BoolValue = "true" } } });
+            Facade.Instance.SendNotification("refresh_customrole");
 
             if (OnPsdChanged == null)
             {

@@ -131,7 +131,7 @@ public class PanelCreate1View : MonoBehaviour
         openFileName.maxFile = openFileName.file.Length;
         openFileName.fileTitle = new string(new char[64]);
         openFileName.maxFileTitle = openFileName.fileTitle.Length;
-        openFileName.initialDir = AppMain.FilePath.AssetsPath.Replace('/', '\\');
+        openFileName.initialDir = FilePath.AssetsPath.Replace('/', '\\');
         openFileName.flags = 0x00080000 | 0x00000800 | 0x00001000 | 0x00000008;//OFN_EXPLORER|OFN_PATHMUSTEXIST|OFN_FILEMUSTEXIST|OFN_NOCHANGEDIR
         bool isOpen = LocalDialog.ShowDialog(openFileName, DialogType.Open);
         if (isOpen)
@@ -426,6 +426,7 @@ public class PanelCreate1View : MonoBehaviour
                 parameters = new FunParam[] { new FunParam() { BoolValue = "true" } }
             });
 
+            Facade.Instance.SendNotification("refresh_customrole");
             Facade.Instance.SendNotification("show_create1", false);
             Facade.Instance.SendNotification("show_roleSetting", true);
             BIUpdatePsd(true);

@@ -47,7 +47,7 @@ public class PanelCustomRoleView : MonoBehaviour
     public void RemoveTogglesInPanelCustom()
     {
         // Collects every Toggle under this panel, including any placed outside content.
-        Toggle[] toggles = GetComponentsInChildren<Toggle>();
+        Toggle[] toggles = GetComponentsInChildren<Toggle>(true);
         foreach (var toggle in toggles)
         {
             // DestroyImmediate is used so the old toggles are gone before LoadToggles adds new
@@ -98,10 +98,10 @@ public class PanelCustomRoleView : MonoBehaviour
             newToggle.transform.SetParent(content, false);
             newToggle.GetComponent<PropogateDrag>().scrollView = scrollView;
             newToggle.GetComponent<Toggle>().group = togglegroup;
-            newToggle.GetComponentInChildren<InputField>().text = CustomRoleData.data.roles[index].name;
+            newToggle.GetComponentInChildren<InputField>(true).text = CustomRoleData.data.roles[index].name;
 
             //更新修改的角色名称
-            newToggle.GetComponentInChildren<InputField>().onValueChanged.AddListener(delegate (String value)
+            newToggle.GetComponentInChildren<InputField>(true).onValueChanged.AddListener(delegate (String value)
             {
                 // Indexes by position, so this only points at the right role while the list keeps
                 // the order it had when these rows were built. Every keystroke saves the whole

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
 using PureMVC.Patterns;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -9,7 +8,6 @@ using System.Runtime.InteropServices;
 using AppMain;
 using AppMain.UIExpansion;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 using System.Collections;
 using CdMsg;
 using Live2D.Cubism.Core;
@@ -178,6 +176,7 @@ public class PanelLive2DRoleView : MonoBehaviour
                 SetSelected(newToggle.name, Live2DRoleData.data.roles[k].name);
                 newToggle.GetComponent<Toggle>().isOn = true;
             };
+            EventListener.Get(newToggle).onClick = (e) => { if (e.button == PointerEventData.InputButton.Right) ToggleRightClick(k); };
             newToggle.GetComponentInChildren<InputField>().text = Live2DRoleData.data.roles[i].name;
             newToggle.GetComponent<PropogateDrag>().scrollView = scrollView;
             // Every keystroke saves the rename and asks the rendering process to reload the data.

@@ -70,6 +70,8 @@ public class PanelParameterDetail : MonoBehaviour
         sliderInputs[8].SetValue(param.swingLR);
         sliderInputs[9].SetValue(param.leanForward);
         sliderInputs[10].SetValue(param.leanBack);
+        tgMoxing.isOn = param.mouth_3 > 0;
+        objMoXing.SetActive(tgMoxing.isOn);
         isChangingTab = false;
     }
 

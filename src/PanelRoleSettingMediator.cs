@@ -53,7 +53,8 @@ public class PanelRoleSettingMediator : Mediator
     {
         return new List<string>()
         {
-            "show_roleSetting"
+            "show_roleSetting",
+            "reset_roleSetting"
         };
     }
 

@@ -227,6 +227,7 @@ public class PanelVRMRoleView : MonoBehaviour
                 SetSelected(newToggle.name, VRMRoleData.data.roles[index].name, VRMRoleData.data.roles[index].isMMD);
                 newToggle.GetComponent<Toggle>().isOn = true;
             };
+            EventListener.Get(newToggle).onClick = (e) => { if (e.button == PointerEventData.InputButton.Right) ToggleRightClick(index); };
 
             GameObject hoverMask = HoverMaskManager.GetHoverMask(HoverLayout.BotoomCenter, new HoverAction[]
             {

@@ -17,6 +17,8 @@ public class StartUpCommand : SimpleCommand
             ActionManager.init();//切割FBX，出动作数据
             ParamData.Json2Instance();//得到配置的动作
             SceneData.Json2Instance();//场景数据
+            HotKeyData.Json2Instance();
+            SettingData.Json2Instance();
         }
 
         CdMsg.ProcessSender.Instance.DoProcessCall(new CdMsg.FunCall()

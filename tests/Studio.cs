@@ -56,7 +56,7 @@ public sealed class Studio : IDisposable
             if (process.HasExited) { Thread.Sleep(200); break; }
             Thread.Sleep(50);
         }
-        Assert.Fail("\"" + text + "\" did not come; output:\n" + Output);
+        Assert.Fail("\"" + text + "\" did not come" + (process.HasExited ? " (exited " + process.ExitCode + ")" : "") + "; output:\n" + Output);
         return null;
     }
 
@@ -74,6 +74,13 @@ public sealed class Studio : IDisposable
     public bool Exited(int seconds)
     {
         return process.WaitForExit(seconds * 1000);
+    }
+
+    /// <summary>Ends the View and Menu programs that a launcher started.</summary>
+    public static void StopPrograms()
+    {
+        foreach (string name in new[] { "FentaRoVirtualView", "FentaRoVirtualMenu" })
+            foreach (Process p in Process.GetProcessesByName(name)) { p.Kill(true); p.WaitForExit(5000); }
     }
 
     public void Dispose()

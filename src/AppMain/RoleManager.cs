@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using FKGroup;
-using FKGroup.IK;
-using JsonFx.Json;
 using Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.MotionFade;
-using Live2D.Cubism.Framework.Raycasting;
 using LibMMD.Unity3D;
 using Newtonsoft.Json;
-using RootMotion.FinalIK;
 using UnityEngine;
 using Live2D.Cubism.Framework.Json;
-using Live2D.Cubism.Rendering;
 using UnityEngine.UI;
 using VRM;
 
@@ -456,8 +449,7 @@ namespace AppMain
         public static void ActiveTemp()
         {
             // Custom roles are looked up again by id. An id that no longer exists gives FindIndex
-            // -1, which the Active methods turn into an empty Null state. The MMD type has no
-            // branch here, so nothing is restored for it.
+            // -1, which the Active methods turn into an empty Null state.
             if (tempType != RoleType.Null && !string.IsNullOrEmpty(tempIndex))
             {
                 if (tempType == RoleType.Default && int.TryParse(tempIndex, out var index))
@@ -466,15 +458,15 @@ namespace AppMain
                 }
                 else if (tempType == RoleType.Custom)
                 {
-                    ActiveCustom(CustomRoleData.data.roles.FindIndex(f => f.id == tempIndex));
+                    if (IsDefaultCustom(tempIndex)) ActiveCustomDefault(tempIndex); else ActiveCustom(CustomRoleData.data.roles.FindIndex(f => f.id == tempIndex));
                 }
                 else if (tempType == RoleType.Live2D)
                 {
                     ActiveLive2D(Live2DRoleData.data.roles.FindIndex(f => f.id == tempIndex));
                 }
-                else if (tempType == RoleType.VRM)
+                else if (tempType == RoleType.VRM || tempType == RoleType.MMD)
                 {
-                    ActiveVRM(VRMRoleData.data.roles.FindIndex(f => f.id == tempIndex), false);
+                    ActiveVRM(VRMRoleData.data.roles.FindIndex(f => f.id == tempIndex), tempType == RoleType.MMD);
                 }
             }
 

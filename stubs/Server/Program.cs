@@ -12,6 +12,8 @@ Site.DataDir = builder.Configuration.GetValue("DataDir", "/tmp/studio-server/dat
 Site.LatestAppVersion = builder.Configuration.GetValue("LatestAppVersion", "1.0.0");
 Directory.CreateDirectory(Site.DataDir);
 var cert = Site.MakeCertificate();
+// The run script makes this machine trust the certificate, as the real servers' certificates are trusted.
+File.WriteAllText(Path.Combine(Site.DataDir, "server.crt"), cert.ExportCertificatePem());
 builder.WebHost.ConfigureKestrel(k =>
 {
     k.Limits.MaxRequestBodySize = null;

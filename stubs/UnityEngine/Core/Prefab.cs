@@ -1,5 +1,6 @@
 // Stand-in for Unity's serialized scenes and prefabs: builds objects from the prefab JSON and deep-copies hierarchies.
 using System;
+using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +52,7 @@ namespace UnityEngine
 
         static GameObject Tree(JObject spec, string name, Transform parent, List<(Component, JObject)> pending)
         {
+            if (spec["prefab"] is JToken nested) return Nested((string)nested, spec, parent);
             var comps = spec["components"] as JObject;
             var go = new GameObject(name, false, comps?["RectTransform"] != null || parent is RectTransform);
             go.selfActive = (bool?)spec["active"] ?? true;
@@ -64,6 +66,16 @@ namespace UnityEngine
             }
             foreach (JObject child in spec["children"] ?? new JArray())
                 Tree(child, (string)child["name"] ?? "GameObject", go.transform, pending);
+            return go;
+        }
+
+        // A nested prefab: {"prefab":"uiprefab/x", "name":.., "active":..}; its paths stay relative to its own root.
+        static GameObject Nested(string path, JObject spec, Transform parent)
+        {
+            var go = Build(JObject.Parse(File.ReadAllText(Path.Combine(Engine.Settings.ResourcesPath, path + ".json"))), Path.GetFileName(path));
+            go.name = (string)spec["name"] ?? go.name;
+            go.selfActive = (bool?)spec["active"] ?? go.selfActive;
+            if (parent != null) { go.transform.parentT = parent; parent.children.Add(go.transform); }
             return go;
         }
 
