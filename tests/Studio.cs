@@ -68,7 +68,8 @@ public sealed class Studio : IDisposable
         Send("tree " + path, "click " + id);
         WaitFor(mark);
         string all = Output;
-        return all.Substring(start, all.IndexOf(mark, start) - start);
+        var lines = all.Substring(start, all.IndexOf(mark, start) - start).Split('\n');
+        return string.Join("\n", Array.FindAll(lines, l => !l.StartsWith("[")));
     }
 
     public bool Exited(int seconds)

@@ -1,0 +1,88 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>The avatar studio in one program (AppMain.IsSplit off), started as the launcher starts the Menu.</summary>
+public class StudioTests : IClassFixture<SignInServer>
+{
+    const string Window = "UI_root/Panel_window";
+    static readonly string[] Panels = { "Panel_display_faceCapture", "Panel_display_role", "Panel_display_scene", "Panel_display_create",
+        "Panel_display_action", "Panel_display_expression", "Panel_display_screenShot", "Panel_display_mcn" };
+
+    static Studio Start(string data = null)
+    {
+        var studio = new Studio("FentaRoVirtualSingle/FentaRoVirtualSingle", data, "true");
+        studio.WaitFor("[Log] Start up.");
+        return studio;
+    }
+
+    // M1: only a first argument `true` opens the main scene.
+    [Fact]
+    public void LoadingGateNeedsTheLoginArgument()
+    {
+        using (var menu = new Studio("FentaRoVirtualMenu/FentaRoVirtualMenu"))
+            Assert.Contains("text [\"请登录后使用此软件!\"]", menu.Tree("Loading"));
+        using (var menu = new Studio("FentaRoVirtualMenu/FentaRoVirtualMenu", null, "true"))
+            Assert.Contains("  Panel_left", menu.Tree(Window));
+    }
+
+    // M2: start-up builds the UI, loads the roles and data and checks the app version.
+    [Fact]
+    public void StartUpBuildsTheUiAndLoadsTheRoles()
+    {
+        using var studio = Start();
+        studio.WaitFor("[Log] App version 1.0.0 is up to date");
+        Assert.Contains("  Panel_display_faceCapture", studio.Tree(Window));
+        studio.Send("click " + Window + "/Panel_left/toggles1");
+        string roles = studio.Tree(Window + "/Panel_display_role/Panel_DefaultRole");
+        foreach (string name in new[] { "波兔", "妹抖酱", "章鱼娘", "兄贵护士", "大小姐" }) Assert.Contains("[\"" + name + "\"]", roles);
+        Assert.Contains("zhangyuniang2(Clone)", studio.Tree());
+    }
+
+    // M3: each tab shows its own panel and hides the others; the settings button shows the settings panel.
+    [Fact]
+    public void LeftMenuTabsShowTheirPanels()
+    {
+        using var studio = Start();
+        for (int i = Panels.Length - 1; i >= 0; i--)
+        {
+            studio.Send("click " + Window + "/Panel_left/toggles" + i);
+            string window = studio.Tree(Window);
+            Assert.All(Panels, p => Assert.Equal(p == Panels[i], window.Contains("\n  " + p + "\n")));
+        }
+        studio.Send("click " + Window + "/Panel_left/btnSetting");
+        Assert.Contains("\n  Panel_Setting\n", studio.Tree(Window));
+    }
+
+    // M17: the scene panel switches the backdrop; the screenshot panel writes a picture.
+    [Fact]
+    public void SceneAndScreenshotPanelsDoTheirWork()
+    {
+        using var studio = Start();
+        studio.Send("click " + Window + "/Panel_left/toggles2", "click " + Window + "/Panel_display_scene/toggles1");
+        string scenes = studio.Tree("Single/Scenes");
+        Assert.Contains("scene1", scenes);
+        Assert.DoesNotContain("scene0", scenes);
+        studio.Send("click " + Window + "/Panel_left/toggles6", "click " + Window + "/Panel_display_screenShot/btnScreenShot");
+        studio.Tree();
+        Assert.Single(Directory.GetFiles(Path.Combine(studio.Data, "ScreenShot"), "*.png"));
+    }
+
+    // M18: quitting saves the scene cache; the next start restores the role.
+    [Fact]
+    public void QuitSavesTheSceneAndTheNextStartRestoresIt()
+    {
+        string data;
+        using (var studio = Start())
+        {
+            data = studio.Data;
+            studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Window + "/Panel_display_role/Panel_DefaultRole/scrollView/group/CustomToggle#3");
+            Assert.Contains("xionggui2(Clone)", studio.Tree());
+            studio.Send("quit");
+            Assert.True(studio.Exited(10));
+        }
+        Assert.Contains("\"roleIndex\": \"3\"", File.ReadAllText(Path.Combine(data, "Scene.json")));
+        using (var again = Start(data))
+            Assert.Contains("xionggui2(Clone)", again.Tree());
+    }
+}
