@@ -52,6 +52,7 @@ public class AIHandler : MonoBehaviour
 
     void Awake()
     {
+        CdMsg.ProcessChannel.Listen();
         published = -1;
         Publish(1, new FaceImage { width = 16, height = 16, bytes = new byte[16 * 16 * 3] });
     }

@@ -5,6 +5,11 @@ public class UIProcess : MonoBehaviour
 {
     static UIProcess instance;
 
+    void Awake()
+    {
+        CdMsg.ProcessChannel.Listen();
+    }
+
     public static UIProcess GetInstance()
     {
         if (instance == null)

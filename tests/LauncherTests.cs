@@ -99,7 +99,7 @@ public class LauncherTests : IClassFixture<SignInServer>
     }
 
     // L5: a stored user with auto login goes straight to the start-up panel, which starts the View and the
-    // Menu and quits after 2 s; with both running, the launcher quits at once.
+    // Menu (they connect) and quits after 2 s; with both running, the launcher quits at once.
     [Fact]
     public void StoredUserStartsTheStudio()
     {
@@ -110,6 +110,8 @@ public class LauncherTests : IClassFixture<SignInServer>
         {
             Assert.Contains("textUserName [\"老用户\"]", launcher.Tree("Launcher/objStartUp"));
             Assert.True(launcher.Exited(5));
+            // The two programs share the launcher's output; the Menu's start-up call runs in the View.
+            launcher.WaitFor("[Log] Start up.");
         }
         Assert.NotEmpty(Process.GetProcessesByName("FentaRoVirtualView"));
         Assert.NotEmpty(Process.GetProcessesByName("FentaRoVirtualMenu"));

@@ -22,7 +22,8 @@ public class StudioTests : IClassFixture<SignInServer>
     {
         using (var menu = new Studio("FentaRoVirtualMenu/FentaRoVirtualMenu"))
             Assert.Contains("text [\"请登录后使用此软件!\"]", menu.Tree("Loading"));
-        using (var menu = new Studio("FentaRoVirtualMenu/FentaRoVirtualMenu", null, "true"))
+        using var view = new Studio("FentaRoVirtualView/FentaRoVirtualView");
+        using (var menu = new Studio("FentaRoVirtualMenu/FentaRoVirtualMenu", view.Data, "true"))
             Assert.Contains("  Panel_left", menu.Tree(Window));
     }
 

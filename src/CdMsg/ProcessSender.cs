@@ -9,7 +9,7 @@ using UnityEngine;
 namespace CdMsg
 {
     /// <summary>
-    /// Runs a FunCall in the program and returns once the target has run. Replies travel through
+    /// Runs a FunCall (in the other program in split mode) and returns once the target has run. Replies travel through
     /// MemoryMapper, never through a return value.
     /// </summary>
     public class ProcessSender
@@ -18,7 +18,14 @@ namespace CdMsg
 
         public void DoProcessCall(FunCall call)
         {
-            Dispatch(call);
+            if (ProcessChannel.Split)
+            {
+                ProcessChannel.Call(call);
+            }
+            else
+            {
+                Dispatch(call);
+            }
         }
 
         /// <summary>
