@@ -13,12 +13,6 @@ public class PanelHotKeyMediator : Mediator
     public PanelHotKeyMediator(object viewComponent) : base(NAME, viewComponent)
     {
         View = ((GameObject)ViewComponent).GetComponent<PanelHotKeyView>();
-        // A split Menu has not run AppMain.StartUp, which loads these in the View.
-        if (AppMain.AppMain.GetInstance().IsSplit)
-        {
-            AppMain.HotKeyData.Json2Instance();
-            AppMain.SettingData.Json2Instance();
-        }
     }
 
     public override void HandleNotification(INotification notification)
@@ -29,8 +23,15 @@ public class PanelHotKeyMediator : Mediator
                 View.gameObject.SetActive((bool)notification.Body);
                 break;
             case "refresh_hotkey":
-                View.LoadHotKeyBtns();
-                View.LoadHotKeySetting();
+                // Only the shown half is reloaded: the buttons while collapsed, the editor rows while setting.
+                if (AppMain.HotKeyData.isSetting)
+                {
+                    View.LoadHotKeySetting();
+                }
+                else
+                {
+                    View.LoadHotKeyBtns();
+                }
                 View.RefreshHotKeyUseless();
                 break;
             case "switch_role":
