@@ -85,9 +85,11 @@ static class Program
         {
             long start = clock.ElapsedMilliseconds;
             Engine.Frame();
-            if (console.Waiting(clock.ElapsedMilliseconds)) { }
-            else if (commands.TryTake(out string command)) console.Run(command, clock.ElapsedMilliseconds);
-            else if (commands.IsCompleted) break;
+            if (!console.Waiting(clock.ElapsedMilliseconds))
+            {
+                if (commands.TryTake(out string command)) console.Run(command, clock.ElapsedMilliseconds);
+                else if (commands.IsCompleted) break;
+            }
             int rest = 16 - (int)(clock.ElapsedMilliseconds - start);
             if (rest > 0) Thread.Sleep(rest);
         }
