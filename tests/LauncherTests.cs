@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -28,10 +29,12 @@ public sealed class SignInServer
     }
 }
 
-public class LauncherTests : IClassFixture<SignInServer>
+public class LauncherTests : IClassFixture<SignInServer>, IDisposable
 {
-    // The launcher quits at once while the View and the Menu run.
+    // The launcher quits at once while the View and the Menu run; a sign-in starts them.
     public LauncherTests() { Studio.StopPrograms(); }
+
+    public void Dispose() { Studio.StopPrograms(); }
 
     static JObject StoredUser(string data)
     {
@@ -68,20 +71,48 @@ public class LauncherTests : IClassFixture<SignInServer>
         Assert.Contains("imgAvatar [sprite ", tree);
     }
 
-    // L3: the QR code is shown, the phone scans and accepts it, and the QR user is stored.
+    // L3: the QR code is shown and nobody is signed in until the phone scans and accepts it; then the phone's user
+    // is stored.
     [Fact]
-    public void QrLoginStoresTheQrUser()
+    public void QrLoginWaitsForThePhone()
     {
         using var launcher = new Studio("FentaRoVirtual");
-        launcher.Send("click Launcher/objVerCode/btnSwitch", "wait 0.5");
+        int tokens = Regex.Matches(File.ReadAllText(SignInServer.Log), " token ").Count;
+        launcher.Send("click Launcher/objVerCode/btnSwitch", "wait 2");
         Assert.Contains("imgQR [sprite ", launcher.Tree("Launcher/objQRCode"));
+        Assert.False(File.Exists(Path.Combine(launcher.Data, "User.json")));
+        var sent = Regex.Matches(File.ReadAllText(SignInServer.Log), " token (\\w+)");
+        Assert.Equal(tokens + 1, sent.Count);
+        string token = sent[sent.Count - 1].Groups[1].Value;
+        using var phone = new HttpClient();
+        Assert.Contains("\"result\":0", Phone(phone, "scan", "qrLoginToken=" + token));
+        Assert.Contains("\"result\":0", Phone(phone, "accept", "qrLoginToken=" + token + "&mobile=13977778888"));
         launcher.WaitFor("[Log] Accept result:received");
         string tree = launcher.Tree("Launcher/objStartUp");
         JObject user = StoredUser(launcher.Data);
-        Assert.Equal("", (string)user["account"]);
-        Assert.StartsWith("扫码用户", (string)user["name"]);
-        Assert.Contains("textUserName [\"" + (string)user["name"] + "\"]", tree);
+        Assert.Equal("用户8888", (string)user["name"]);
+        Assert.Contains("textUserName [\"用户8888\"]", tree);
     }
+
+    // L3: without the service the QR panel shows the error on its retry button, and a retry that fails again keeps it.
+    [Fact]
+    public void QrErrorStaysOnTheRetryButton()
+    {
+        Process.Start("pkill", "-f studio-server/build/bin/Server").WaitForExit();
+        try
+        {
+            using var launcher = new Studio("FentaRoVirtual");
+            launcher.Send("click Launcher/objVerCode/btnSwitch");
+            Assert.Matches("btnQRError\\n\\s+Text \\[\"出错了,请检查网络环境\"\\]", launcher.Tree("Launcher/objQRCode"));
+            launcher.Send("click Launcher/objQRCode/btnQRError");
+            Assert.Matches("btnQRError\\n\\s+Text \\[\"出错了,请检查网络环境\"\\]", launcher.Tree("Launcher/objQRCode"));
+        }
+        finally { new SignInServer(); }
+    }
+
+    static string Phone(HttpClient phone, string step, string form) =>
+        phone.PostAsync("https://scan.login.example/rest/pc-direct/qr/phone/" + step,
+            new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result;
 
     // L4: the SMS panel's switch shows the QR panel, and its back button the SMS panel; the agreement page opens.
     [Fact]

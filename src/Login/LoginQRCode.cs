@@ -26,8 +26,8 @@ namespace Login
                 void Start()
                 {
                         btnQRError.onClick.AddListener(()=>{
-                               RefreshQR();
                                HideErrorMsg();                       
+                               RefreshQR();
                         });
 
                          btnBackVer.onClick.AddListener(()=>{
