@@ -89,6 +89,7 @@ public class AppManager : MonoBehaviour
     private void InitMDManager()
     {
         m_MDManager = new MDManager();
+        Login.UserData.Json2Instance();
         m_MDManager.Init();
     }
 

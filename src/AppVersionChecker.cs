@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using ForceUpdate;
 using UnityEngine;
 
-/// <summary>The start-up app-version check: logs whether an update (or a forced one) is out.</summary>
+/// <summary>The start-up app-version check: when an update is out, the message box offers it; a forced one quits.</summary>
 public static class AppVersionChecker
 {
     public static IEnumerator CheckAppVersion(object arg)
@@ -26,9 +26,23 @@ public static class AppVersionChecker
             UpdateInfo u = info.UpdateInfo();
             string text = (info.IsForceUpdate() ? "Forced update " : "Update ") + u.version + " (" + u.versionCode + ") over " + version + ": " + u.title + " - " + u.message + " " + u.downloadUrl;
             if (info.IsForceUpdate())
+            {
                 Debug.LogWarning(text);
+                messageBox_manager.getDoubleButton(u.title, u.message, "立即更新", "退出", () =>
+                {
+                    Application.OpenURL(u.downloadUrl);
+                    AppManager.QuitGame();
+                }, AppManager.QuitGame);
+            }
             else
+            {
                 Debug.Log(text);
+                messageBox_manager.getDoubleButton(u.title, u.message, "立即更新", "忽略", () =>
+                {
+                    Application.OpenURL(u.downloadUrl);
+                    messageBox_manager.Close();
+                }, messageBox_manager.Close);
+            }
         }
     }
 }

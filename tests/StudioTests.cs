@@ -1,4 +1,8 @@
+using System;
+using System.Buffers.Binary;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Linq;
 using Xunit;
 
@@ -64,9 +68,30 @@ public class StudioTests : IClassFixture<SignInServer>
         string scenes = studio.Tree("Single/Scenes");
         Assert.Contains("scene1", scenes);
         Assert.DoesNotContain("scene0", scenes);
+        studio.Send("click " + Window + "/Panel_left/btnSetting", "set " + Window + "/Panel_Setting/dpResolution 1");
         studio.Send("click " + Window + "/Panel_left/toggles6", "click " + Window + "/Panel_display_screenShot/btnScreenShot");
         studio.Tree();
-        Assert.Single(Directory.GetFiles(Path.Combine(studio.Data, "ScreenShot"), "*.png"));
+        byte[] png = File.ReadAllBytes(Assert.Single(Directory.GetFiles(Path.Combine(studio.Data, "ScreenShot"), "*.png")));
+        Assert.Equal((1920, 1080), (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20))));
+    }
+
+    // M19: a signed-in user's brief-list request carries its id; TestDownload unzips the resource under Update/<id>,
+    // copies the cover picture as the icon and records the checksum.
+    [Fact]
+    public void MaterialDownloadUnzipsCopiesTheIconAndRecords()
+    {
+        string data = Directory.CreateTempSubdirectory("studio").FullName;
+        File.WriteAllText(Path.Combine(data, "User.json"), Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user\":{\"id\":\"7\",\"name\":\"老用户\"}}")));
+        using var studio = Start(data);
+        studio.WaitFor("params:authorId=7&");
+        studio.WaitFor("material id:52161,checksum:");
+        studio.Send("wait 1", "context Single/AppManager TestDownload", "wait 3");
+        studio.Tree();
+        string update = Path.Combine(data, "Material/Update/52161"), zip = Path.Combine(data, "Material/Download/res_52161_v1.zip");
+        Assert.True(File.Exists(Path.Combine(update, "config.json")));
+        Assert.Equal("\x89PNG", Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(update, "Icon_52161.png")), 0, 4));
+        string md5 = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(zip))).ToLowerInvariant();
+        Assert.Contains("\"checksum\": \"" + md5 + "\"", File.ReadAllText(Path.Combine(data, "MaterialDB.json")));
     }
 
     // M18: quitting saves the scene cache; the next start restores the role.

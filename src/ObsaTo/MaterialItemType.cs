@@ -1,10 +1,10 @@
-// The kinds of material a download fetches: icon, resource package or cover image.
+// The kinds of material a download fetches: the resource package, or the cover image (which is also the icon).
 namespace ObsaTo
 {
     public enum MaterialItemType
     {
-        ICON,
         RES,
         COVER,
+        ICON = COVER,
     }
 }

@@ -15,7 +15,9 @@ public static class User32
 
     static readonly IntPtr window = new IntPtr(0x10010);
     static readonly string[] shows = { "hide", "normal", "minimized", "maximized", "shownoactivate", "show", "minimize", "showminnoactive", "showna", "restore", "default" };
-    static int x, y, width = 1280, height = 720, show = 1;
+    // The window's title bar (AppMain.ResolutionSetting adds it); the rest is the client area that Screen reports.
+    const int TitleBar = 36;
+    static int x, y, width = 1280, height = 720 + TitleBar, show = 1;
     static bool topMost;
     static uint colorKey, layerFlags;
     static byte alpha = 255;
@@ -37,6 +39,7 @@ public static class User32
         for (int i = 0; i < before.Length; i++)
             if (before[i] != after[i]) changed.Add(before[i] + " -> " + after[i].Substring(after[i].IndexOf(' ') + 1));
         if (changed.Count > 0) Debug.Log("Window: " + string.Join("; ", changed));
+        Screen.SetResolution(width, height - TitleBar, Screen.fullScreen);
         return true;
     }
 
