@@ -331,7 +331,9 @@ public class PanelChangePsd : MonoBehaviour
             if (!string.IsNullOrEmpty(modelLoadError) && modelLoadError != "succeed")
             {
                 // Rollback: drive back on, the new folder deleted, the old address restored, saved
-                // and reactivated.
+                // and reactivated. In one program Json2Instance has replaced the list, so the role is
+                // taken from it again.
+                curRole = AppMain.CustomRoleData.data.FindRole(AppMain.CustomRoleData.selId);
                 CdMsg.ProcessSender.Instance.DoProcessCall(new CdMsg.FunCall() { Namespace = "", className = "AIHandler", MethodName = "SetAllDrive", parameters = new CdMsg.FunParam[] { new CdMsg.FunParam { BoolValue = "true" } } });
                 if (System.IO.Directory.Exists(FilePath.DataPath + "/CustomRole/" + curRole.modelAddress))
                 {

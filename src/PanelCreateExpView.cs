@@ -36,6 +36,8 @@ public class PanelCreateExpView : MonoBehaviour
             EventListener.Get(row).onLeftClick = e =>
             {
                 row.GetComponent<Toggle>().isOn = true;
+                // AIHandler shows manual values only while the expression drive is off.
+                ProcessSender.Instance.DoProcessCall(new FunCall { Namespace = "", className = "AIHandler", MethodName = "SetExpDrive", parameters = new[] { new FunParam { BoolValue = "false" } } });
                 ProcessSender.Instance.DoProcessCall(new FunCall { Namespace = "AppMain", className = "ExpressionManager", MethodName = "playCreateExp", parameters = new[] { new FunParam { IntValue = k.ToString() } } });
             };
             // Entry 0 is the fixed neutral expression.

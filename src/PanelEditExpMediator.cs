@@ -20,7 +20,11 @@ public class PanelEditExpMediator : Mediator
         if ((bool)notification.Body || View.completed)
             View.gameObject.SetActive((bool)notification.Body);
         else
+        {
+            // As the expression-mapping panel does, the left menu stays on the expression tab while it asks.
+            SendNotification("set_left", 5);
             View.OnExitClick();
+        }
     }
 
     public override IList<string> ListNotificationInterests()

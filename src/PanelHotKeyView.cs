@@ -263,7 +263,7 @@ public class PanelHotKeyView : MonoBehaviour
             item.transform.GetChild(3).gameObject.SetActive(false);
         }
 
-        // Default and VRM flag L2dAction slots, and Custom flags both Action and L2dAction. Live2D
+        // Default, VRM and MMD flag L2dAction slots, and Custom flags both Action and L2dAction. Live2D
         // flags Action slots whose mapId is not "0" and L2dAction slots whose mapId lacks roleId.
         // Any other roleType flags nothing.
         if (roleType == AppMain.RoleType.Default.ToString()) {
@@ -283,7 +283,7 @@ public class PanelHotKeyView : MonoBehaviour
             }
         }
 
-        else if (roleType == AppMain.RoleType.VRM.ToString()) {
+        else if (roleType == AppMain.RoleType.VRM.ToString() || roleType == AppMain.RoleType.MMD.ToString()) {
             // VRM模型自定义
             for (int i = 0; i < AppMain.HotKeyData.data.models.Count; i++)
             {

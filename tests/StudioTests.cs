@@ -13,7 +13,7 @@ public class StudioTests : IClassFixture<SignInServer>
     static readonly string[] Panels = { "Panel_display_faceCapture", "Panel_display_role", "Panel_display_scene", "Panel_display_create",
         "Panel_display_action", "Panel_display_expression", "Panel_display_screenShot", "Panel_display_mcn" };
 
-    static Studio Start(string data = null)
+    internal static Studio Start(string data = null)
     {
         var studio = new Studio("FentaRoVirtualSingle/FentaRoVirtualSingle", data, "true");
         studio.WaitFor("[Log] Start up.");

@@ -21,7 +21,7 @@ public static class FbxImporter
     {
         var lines = File.ReadAllLines(path);
         if (lines.Length > 0 && lines[0].StartsWith("Kaydara FBX Binary")) throw new InvalidDataException("binary FBX is not read: " + path);
-        var models = new List<(string key, GameObject go, Vector3 t, Vector3 r, Vector3 s)>();
+        var models = new List<(string key, string name, Vector3 t, Vector3 r, Vector3 s)>();
         var parents = new Dictionary<string, string>();
         float unit = 1;
         int depth = 0, modelDepth = -1;
@@ -31,7 +31,7 @@ public static class FbxImporter
             if (modelDepth < 0 && (m = ModelRx.Match(line)).Success)
             {
                 var name = m.Groups[2].Value;
-                models.Add((m.Groups[1].Success ? m.Groups[1].Value : "Model::" + name, new GameObject(name), Vector3.zero, Vector3.zero, Vector3.one));
+                models.Add((m.Groups[1].Success ? m.Groups[1].Value : "Model::" + name, name, Vector3.zero, Vector3.zero, Vector3.one));
                 modelDepth = depth;
             }
             else if ((m = PropRx.Match(line)).Success)
@@ -53,9 +53,13 @@ public static class FbxImporter
             depth += line.Count(c => c == '{') - line.Count(c => c == '}');
             if (modelDepth >= 0 && depth <= modelDepth) modelDepth = -1;
         }
+        // Objects are made once the whole file has been read. A name repeated in an FBX 6 file keys its first model,
+        // as a link names it.
         var root = new GameObject(Path.GetFileNameWithoutExtension(path));
-        var byKey = models.ToDictionary(x => x.key, x => x.go);
-        foreach (var (key, go, t, r, s) in models)
+        var gos = models.Select(x => new GameObject(x.name)).ToList();
+        var byKey = new Dictionary<string, GameObject>();
+        for (int i = 0; i < models.Count; i++) byKey.TryAdd(models[i].key, gos[i]);
+        foreach (var ((key, _, t, r, s), go) in models.Zip(gos))
         {
             var parent = parents.TryGetValue(key, out var pk) && byKey.TryGetValue(pk, out var pg) ? pg.transform : root.transform;
             go.transform.SetParent(parent, false);
