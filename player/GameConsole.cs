@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Live2D.Cubism.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -23,6 +24,7 @@ class GameConsole
         switch (words[0])
         {
             case "click": Pointer(rest, ConsolePointer.Click); break;
+            case "rclick": Pointer(rest, go => ConsolePointer.Click(go, PointerEventData.InputButton.Right)); break;
             case "enter": Pointer(rest, ConsolePointer.Enter); break;
             case "exit": Pointer(rest, ConsolePointer.Exit); break;
             case "drag":
@@ -46,6 +48,16 @@ class GameConsole
                 Input.SetHeld(codes);
                 Desktop.PressKeys(keys);
                 break;
+            case "mouse":
+                float[] move = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
+                if (move.Length != 3 || move.Any(float.IsNaN) || move[0] < 0 || move[0] > 2) { Error("mouse takes BUTTON (0, 1 or 2) DX DY"); break; }
+                EventSystem.PointerOver = null;
+                Input.SetMouse((int)move[0], move[1], move[2]);
+                break;
+            case "scroll":
+                if (float.IsNaN(Number(rest))) Error("scroll takes steps");
+                else Input.SetScroll(Number(rest));
+                break;
             case "file": Desktop.NextOpenFile = rest; break;
             case "context": Context(rest); break;
             case "wait":
@@ -62,6 +74,10 @@ class GameConsole
             default: Error("unknown command " + words[0]); break;
         }
     }
+
+    static string Number(float n) => n.ToString("0.##", CultureInfo.InvariantCulture);
+
+    static float Number(string text) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float n) ? n : float.NaN;
 
     static void Pointer(string path, Func<GameObject, bool> act)
     {
@@ -156,6 +172,18 @@ class GameConsole
             parts.Add("value " + dropdown.value + (dropdown.captionText != null ? " \"" + dropdown.captionText.text + "\"" : ""));
         if (go.GetComponent<Image>() is Image image && image.sprite != null) parts.Add("sprite " + image.sprite.name);
         if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) parts.Add("texture " + raw.texture.width + "x" + raw.texture.height);
+        // Outside the UI: where an object stands and how it is turned, when not at rest; a 2D camera's size; the
+        // blend-shape weights that are not 0; a Live2D parameter's value that is not its default.
+        if (!(go.transform is RectTransform))
+        {
+            if (go.transform.localPosition != Vector3.zero) parts.Add("at " + go.transform.localPosition);
+            if (go.transform.localRotation != Quaternion.identity) parts.Add("turn " + go.transform.localEulerAngles);
+        }
+        if (go.GetComponent<Camera>() is Camera cam && cam.orthographic) parts.Add("size " + Number(cam.orthographicSize));
+        if (go.GetComponent<SkinnedMeshRenderer>() is SkinnedMeshRenderer skin && skin.sharedMesh)
+            for (int i = 0; i < skin.sharedMesh.blendShapeCount; i++)
+                if (skin.GetBlendShapeWeight(i) != 0) parts.Add(skin.sharedMesh.GetBlendShapeName(i) + " " + Number(skin.GetBlendShapeWeight(i)));
+        if (go.GetComponent<CubismParameter>() is CubismParameter parameter && parameter.Value != parameter.DefaultValue) parts.Add("value " + Number(parameter.Value));
         return parts.Count == 0 ? "" : " [" + string.Join(", ", parts) + "]";
     }
 }

@@ -60,6 +60,7 @@ public class AIHandler : MonoBehaviour
     void Start()
     {
         autoWink = SettingData.AutoWinkEnable;
+        RoleManager.SetPupilMove(SettingData.CropEnable);
         SetCamera(SettingData.CameraIndex);
     }
 

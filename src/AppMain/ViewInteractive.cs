@@ -1,10 +1,13 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace AppMain
 {
     /// <summary>
     /// The View's camera: the scene's own view is the home view (orthographic for 2D roles); a role that
     /// comes back gets the view saved for it (RoleManager.GetCurRolePlayerTrans), other roles the home view.
+    /// A drag with the left button turns the camera around the role (3D) or pans it (2D), the wheel zooms;
+    /// nothing moves while the view is locked or the pointer is over the UI.
     /// </summary>
     public class ViewInteractive : MonoBehaviour
     {
@@ -34,6 +37,35 @@ namespace AppMain
                 (homePos, homeRot, homeSize) = (cam.transform.position, cam.transform.rotation, cam.orthographicSize);
             }
             RoleManager.OnRoleTypeChanged += OnRoleChanged;
+        }
+
+        void Update()
+        {
+            Camera cam = Camera.main;
+            if (locked || cam == null || EventSystem.current.IsPointerOverGameObject())
+                return;
+            Transform t = cam.transform;
+            float dx = Input.GetAxis("Mouse X"), dy = Input.GetAxis("Mouse Y"), wheel = Input.mouseScrollDelta.y;
+            if (Input.GetMouseButton(0) && (dx != 0 || dy != 0))
+            {
+                if (is2D)
+                {
+                    t.position -= (t.right * dx + t.up * dy) * cam.orthographicSize * 0.02f;
+                }
+                else
+                {
+                    Vector3 pivot = RoleManager.roleCurrent != null ? RoleManager.roleCurrent.transform.position : Vector3.zero;
+                    t.RotateAround(pivot, Vector3.up, dx * 3);
+                    t.RotateAround(pivot, t.right, -dy * 3);
+                }
+            }
+            if (wheel != 0)
+            {
+                if (is2D)
+                    cam.orthographicSize = Mathf.Clamp(cam.orthographicSize - wheel * 0.5f, 0.5f, 20);
+                else
+                    t.position += t.forward * wheel * 0.2f;
+            }
         }
 
         void OnDestroy()

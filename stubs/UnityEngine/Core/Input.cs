@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input, KeyCode and the IMGUI Event: keys held by the console for one frame.
+// Stand-in for Unity's Input, KeyCode and the IMGUI Event: keys, mouse buttons, moves and the wheel held by the console for one frame.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -31,7 +31,24 @@ namespace UnityEngine
             held.UnionWith(keys);
             lastKey = keys.LastOrDefault(k => !IsModifier(k));
         }
-        internal static void EndFrame() { held.Clear(); lastKey = KeyCode.None; }
+        // The console's mouse: a button held and a move (pixels) over the View, or wheel steps, for one frame.
+        static int mouseButton = -1;
+        static Vector2 mouseDelta;
+
+        public static void SetMouse(int button, float dx, float dy)
+        {
+            mouseButton = button;
+            mouseDelta = new Vector2(dx, dy);
+            mousePosition += new Vector3(dx, dy, 0);
+        }
+        public static void SetScroll(float steps) => mouseScrollDelta = new Vector2(0, steps);
+
+        internal static void EndFrame()
+        {
+            held.Clear();
+            lastKey = KeyCode.None;
+            (mouseButton, mouseDelta, mouseScrollDelta) = (-1, Vector2.zero, Vector2.zero);
+        }
         internal static bool IsModifier(KeyCode k) => k >= KeyCode.Numlock && k <= KeyCode.RightWindows;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -39,6 +56,10 @@ namespace UnityEngine
         public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => held.Count > 0;
         public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; private set; }
+        public static bool GetMouseButton(int button) => button == mouseButton;
+        // As the default input settings have them: a mouse axis is the move in pixels times 0.1.
+        public static float GetAxis(string axisName) => axisName == "Mouse X" ? mouseDelta.x * 0.1f : axisName == "Mouse Y" ? mouseDelta.y * 0.1f : 0;
     }
 
     public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }

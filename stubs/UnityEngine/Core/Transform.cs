@@ -113,6 +113,12 @@ namespace UnityEngine
 
         public void Rotate(Vector3 eulers) => localRot = localRot * Quaternion.Euler(eulers);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
 
         internal virtual void CopyLocal(Transform t) { localPos = t.localPos; localRot = t.localRot; scale = t.scale; }
         internal void TakePlaceOf(Transform t)

@@ -1,4 +1,4 @@
-// Stand-in for the user's mouse: the console's click, enter, exit, drag and set, delivered as Unity's input module does.
+// Stand-in for the user's mouse: the console's click, rclick, enter, exit, drag and set, delivered as Unity's input module does.
 using System.Globalization;
 using UnityEngine.UI;
 
@@ -8,9 +8,9 @@ namespace UnityEngine.EventSystems
     {
         static bool Hit(GameObject go) => go != null && go.activeInHierarchy && CanvasGroup.Allows(go, true);
 
-        static PointerEventData Data(GameObject go) => new PointerEventData(EventSystem.current)
+        static PointerEventData Data(GameObject go, PointerEventData.InputButton button = PointerEventData.InputButton.Left) => new PointerEventData(EventSystem.current)
         {
-            button = PointerEventData.InputButton.Left,
+            button = button,
             position = Input.mousePosition,
             pressPosition = Input.mousePosition,
             clickCount = 1,
@@ -21,10 +21,12 @@ namespace UnityEngine.EventSystems
         static void Press(GameObject go, PointerEventData e) =>
             e.pointerPress = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
 
-        public static bool Click(GameObject go)
+        public static bool Click(GameObject go) => Click(go, PointerEventData.InputButton.Left);
+
+        public static bool Click(GameObject go, PointerEventData.InputButton button)
         {
             if (!Hit(go)) return false;
-            var e = Data(go);
+            var e = Data(go, button);
             Press(go, e);
             ExecuteEvents.Execute(e.pointerPress, e, ExecuteEvents.pointerUpHandler);
             return ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerClickHandler) != null;

@@ -100,6 +100,8 @@ namespace UnityEngine.EventSystems
         public static EventSystem current => fallback ??= new EventSystem();
         public static GameObject PointerOver;
 
+        public bool IsPointerOverGameObject() => PointerOver != null && PointerOver.activeInHierarchy;
+
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
