@@ -101,12 +101,19 @@ public class RoleTests : IClassFixture<SignInServer>
         Assert.False(Directory.Exists(folder));
     }
 
-    // A program started with a setting of the webcam stand-in in its environment.
-    static Studio StartWith(string setting, string value)
+    // M16: a right click on a Live2D row opens its menu, 删除 and 表情; 表情 opens the role's expression mapping.
+    [Fact]
+    public void RightClickOnALive2DRowOpensItsMenu()
     {
-        Environment.SetEnvironmentVariable(setting, value);
-        try { return StudioTests.Start(); }
-        finally { Environment.SetEnvironmentVariable(setting, null); }
+        string model = Live2DModel.Write(Directory.CreateTempSubdirectory("live2d").FullName, "hiyori", new[] { "ParamMouthOpenY" });
+        using var studio = StudioTests.Start();
+        string group = Roles + "/Panel_Live2D/scrollView/group", menu = "UI_root/Panel_MenuBackground(Clone)/Panel_rightClickMenu";
+        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + model, "click " + group + "/addmodel");
+        studio.Tree();
+        studio.Send("rclick " + group + "/" + (string)Assert.Single(RolesIn(studio.Data, "Live2DRole.json"))["id"]);
+        Assert.Matches("Button\\n\\s+Text \\[\"删除\"\\]\\n\\s+Button1\\n\\s+Text \\[\"表情\"\\]", studio.Tree(menu));
+        studio.Send("click " + menu + "/Button1");
+        Assert.Contains("\n  Panel_display_expMapping\n", studio.Tree(Window));
     }
 
     // M15: the webcam's frame shows on the face-capture preview. With no camera the fault box shows once; its button
@@ -118,13 +125,13 @@ public class RoleTests : IClassFixture<SignInServer>
         var image = new byte[18 + 48 * 32 * 3];
         (image[2], image[12], image[14], image[16]) = (2, 48, 32, 24); // an uncompressed 48x32 TGA, 24 bits a pixel
         File.WriteAllBytes(frame, image);
-        using (var studio = StartWith("STUDIO_WEBCAM_FRAME", frame))
+        using (var studio = StudioTests.StartWith("STUDIO_WEBCAM_FRAME", frame))
         {
             studio.Send("wait 0.5");
             Assert.Contains("camPanel [texture 48x32]", studio.Tree(Window + "/Panel_display_faceCapture"));
         }
         const string noCamera = "[Error] AIHandler: no camera 0 (0 found)";
-        using var faulty = StartWith("STUDIO_WEBCAMS", ";");
+        using var faulty = StudioTests.StartWith("STUDIO_WEBCAMS", ";");
         faulty.Send("wait 0.5");
         Assert.Contains("[\"摄像头异常，请检查连接，点确定重连\"]", faulty.Tree("UI_root/OneButtonBox"));
         faulty.Send("click UI_root/OneButtonBox/btnOk", "wait 0.5");

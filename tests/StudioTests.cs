@@ -20,6 +20,14 @@ public class StudioTests : IClassFixture<SignInServer>
         return studio;
     }
 
+    // A program started with a setting of a stand-in (the webcam's, the face tracker's) in its environment.
+    internal static Studio StartWith(string setting, string value, string data = null)
+    {
+        Environment.SetEnvironmentVariable(setting, value);
+        try { return Start(data); }
+        finally { Environment.SetEnvironmentVariable(setting, null); }
+    }
+
     // M1: only a first argument `true` opens the main scene.
     [Fact]
     public void LoadingGateNeedsTheLoginArgument()
