@@ -156,6 +156,8 @@ class GameConsole
             parts.Add("value " + dropdown.value + (dropdown.captionText != null ? " \"" + dropdown.captionText.text + "\"" : ""));
         if (go.GetComponent<Image>() is Image image && image.sprite != null) parts.Add("sprite " + image.sprite.name);
         if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) parts.Add("texture " + raw.texture.width + "x" + raw.texture.height);
+        if (go.GetComponent<Animator>() is Animator animator && animator.playingClip != null) parts.Add("playing " + animator.playingClip.name);
+        if (go.GetComponent<LibMMD.Unity3D.MmdGameObject>() is { Playing: true, MotionPath: string motion }) parts.Add("playing " + motion);
         return parts.Count == 0 ? "" : " [" + string.Join(", ", parts) + "]";
     }
 }

@@ -26,6 +26,8 @@ namespace LibMMD.Unity3D
         Vector3[] morphOffsets;
 
         public bool Playing { get; set; }
+        // The motion file loaded last (the console shows it).
+        public string MotionPath { get; private set; }
         public MmdUnityConfig Config { get; private set; } = new MmdUnityConfig();
 
         public static GameObject CreateGameObject(string name)
@@ -70,6 +72,7 @@ namespace LibMMD.Unity3D
         public bool LoadMotion(string path)
         {
             motion = VmdMotion.Read(path);
+            MotionPath = path;
             motionTime = 0;
             return true;
         }

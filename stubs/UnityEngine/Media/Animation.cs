@@ -39,6 +39,8 @@ namespace UnityEngine
         public bool applyRootMotion { get; set; } = true;
         public Avatar avatar { get; set; }
         public bool isHuman => avatar != null && avatar.isHuman;
+        // The clip that the last output of a playing graph drives it with (the console shows it).
+        public AnimationClip playingClip { get; internal set; }
 
         // The bones a humanoid clip drives (every descendant without a human avatar), recorded once.
         internal void CaptureRest()

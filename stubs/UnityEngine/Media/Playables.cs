@@ -18,7 +18,7 @@ namespace UnityEngine.Playables
                 if (!playing) return;
                 outputs.RemoveAll(o => !o.animator);
                 foreach (var o in outputs)
-                    if (o.animator && o.source != null) o.animator.RestorePose();
+                    if (o.animator && o.source != null) { o.animator.RestorePose(); o.animator.playingClip = o.source; }
             }
         }
         internal Data data;
