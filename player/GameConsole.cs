@@ -173,7 +173,8 @@ class GameConsole
         if (go.GetComponent<Image>() is Image image && image.sprite != null) parts.Add("sprite " + image.sprite.name);
         if (go.GetComponent<RawImage>() is RawImage raw && raw.texture != null) parts.Add("texture " + raw.texture.width + "x" + raw.texture.height);
         // Outside the UI: where an object stands and how it is turned, when not at rest; a 2D camera's size; the
-        // blend-shape weights that are not 0; a Live2D parameter's value that is not its default.
+        // blend-shape weights that are not 0; a Live2D parameter's value that is not its default; the
+        // clip an Animator plays and the motion an MMD model plays.
         if (!(go.transform is RectTransform))
         {
             if (go.transform.localPosition != Vector3.zero) parts.Add("at " + go.transform.localPosition);
@@ -184,6 +185,8 @@ class GameConsole
             for (int i = 0; i < skin.sharedMesh.blendShapeCount; i++)
                 if (skin.GetBlendShapeWeight(i) != 0) parts.Add(skin.sharedMesh.GetBlendShapeName(i) + " " + Number(skin.GetBlendShapeWeight(i)));
         if (go.GetComponent<CubismParameter>() is CubismParameter parameter && parameter.Value != parameter.DefaultValue) parts.Add("value " + Number(parameter.Value));
+        if (go.GetComponent<Animator>() is Animator animator && animator.playingClip != null) parts.Add("playing " + animator.playingClip.name);
+        if (go.GetComponent<LibMMD.Unity3D.MmdGameObject>() is { Playing: true, MotionPath: string motion }) parts.Add("playing " + motion);
         return parts.Count == 0 ? "" : " [" + string.Join(", ", parts) + "]";
     }
 }

@@ -22,7 +22,7 @@ public class RoleTests : IClassFixture<SignInServer>
         using var studio = StudioTests.Start();
         string group = Roles + "/Panel_DefaultRole/scrollView/group";
         studio.Send("click " + Window + "/Panel_left/toggles1", "click " + group + "/CustomToggle#1");
-        Assert.Contains("\nnvpu2(Clone)\n", studio.Tree());
+        Assert.Contains("\nnvpu2(Clone) [playing Breath]\n", studio.Tree());
         studio.Send("click " + group + "/CustomToggle#5");
         string view = studio.Tree();
         Assert.Contains("\npsd-default-1\n  model\n", view);
