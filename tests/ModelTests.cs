@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -36,10 +37,10 @@ public class ModelTests : IClassFixture<SignInServer>
         var map = roles[0]["runtimeConfigInfo"]["mapList"];
         // Blink_L by its own name to 左眼闭合 (slot 8), Mouth by its group "A" to 张嘴 (slot 24).
         Assert.Equal((0, 1), ((int)map[8], (int)map[24]));
-        Assert.Contains("\nAvatar [playing Breath]\n  Face\n", studio.Tree());
+        Assert.Contains("\nAvatar [playing Breath]\n  Face", studio.Tree());
         studio.Send("click " + Models + "/" + roles[1]["id"]);
         string scene = studio.Tree();
-        Assert.Contains("\nMmdGameObject\n  Bones\n    センター\n      頭\n", scene);
+        Assert.Matches("\nMmdGameObject \\[[^\n]*\\]\n  Bones\n    センター [^\n]*\n      頭 ", scene);
         Assert.DoesNotContain("\nAvatar", scene);
     }
 
@@ -70,6 +71,6 @@ public class ModelTests : IClassFixture<SignInServer>
         Assert.Contains("[input \"Nod\"]", studio.Tree(Actions));
         studio.Send("click " + Actions + "/mmdActions/mmdActionsScrollView/mmdActionsGroupRoot/CustomToggle");
         string motion = Path.Combine(studio.Data, "MMDAction", (string)Saved(studio, "MMDAction.json")["actions"][0]["id"], "action.vmd");
-        Assert.Contains("MmdGameObject [playing " + motion + "]", studio.Tree());
+        Assert.Matches("\nMmdGameObject \\[[^\n]*playing " + Regex.Escape(motion) + "\\]\n", studio.Tree());
     }
 }

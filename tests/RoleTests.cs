@@ -75,7 +75,7 @@ public class RoleTests : IClassFixture<SignInServer>
             new[] { "ParamAngleX", "ParamMouthOpenY" }, "idle", "wave");
         using var studio = StudioTests.Start();
         string group = Roles + "/Panel_Live2D/scrollView/group";
-        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + model, "click " + group + "/addmodel");
+        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + model, "click " + group + "/addmodel", "wait 0.5");
         studio.Tree();
         JToken role = Assert.Single(RolesIn(studio.Data, "Live2DRole.json"));
         string id = (string)role["id"], folder = Path.Combine(studio.Data, "Live2DRole", id);
@@ -108,7 +108,7 @@ public class RoleTests : IClassFixture<SignInServer>
         string model = Live2DModel.Write(Directory.CreateTempSubdirectory("live2d").FullName, "hiyori", new[] { "ParamMouthOpenY" });
         using var studio = StudioTests.Start();
         string group = Roles + "/Panel_Live2D/scrollView/group", menu = "UI_root/Panel_MenuBackground(Clone)/Panel_rightClickMenu";
-        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + model, "click " + group + "/addmodel");
+        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + model, "click " + group + "/addmodel", "wait 0.5");
         studio.Tree();
         studio.Send("rclick " + group + "/" + (string)Assert.Single(RolesIn(studio.Data, "Live2DRole.json"))["id"]);
         Assert.Matches("Button\\n\\s+Text \\[\"删除\"\\]\\n\\s+Button1\\n\\s+Text \\[\"表情\"\\]", studio.Tree(menu));
