@@ -33,9 +33,7 @@ public class HotKeyExpressionTests : IClassFixture<SignInServer>
             studio.Send("click " + Slots + "/objHotKeySettings0/btnClear");
             Assert.Contains("objHotKeySettings0\n    icon\n    Text [\"\"]", studio.Tree(Slots));
             Assert.Equal("", (string)Saved(data, "HotKey.json")["models"][0]["type"]);
-            studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Window + "/Panel_display_role/toggles3",
-                "file " + ModelFiles.Pmx(), "click " + Window + "/Panel_display_role/Panel_VRM/scrollView/group/addmodel", "wait 1");
-            studio.Tree();
+            ModelTests.Import(studio, ModelFiles.Pmx());
             model = (string)Saved(data, "VRMRole.json")["roles"][0]["id"];
             studio.Send("quit");
             Assert.True(studio.Exited(10));

@@ -11,7 +11,7 @@ public class ModelTests : IClassFixture<SignInServer>
         Mapping = Window + "/Panel_display_expMapping", Actions = Window + "/Panel_display_action";
 
     // Imports a model file on the role panel's VRM tab, as the open-file dialog returns it.
-    static void Import(Studio studio, string file)
+    internal static void Import(Studio studio, string file)
     {
         studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Window + "/Panel_display_role/toggles3",
             "file " + file, "click " + Models + "/addmodel", "wait 1");
