@@ -42,11 +42,15 @@ public class LauncherTests : IClassFixture<SignInServer>, IDisposable
         return JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(text)))["user"] as JObject;
     }
 
-    // L1: the code is requested for the number and the button counts down.
+    // L1: a number that is not 11 digits is refused; the code is requested for the number and the button counts down.
     [Fact]
     public void GetCodeSendsTheNumberAndCountsDown()
     {
         using var launcher = new Studio("FentaRoVirtual");
+        launcher.Send("set Launcher/objVerCode/inputAccount 1391111222", "click Launcher/objVerCode/btnGetVerCode");
+        string tree = launcher.Tree("Launcher/objVerCode");
+        Assert.Contains("inputAccount [input \"1391111222\"]", tree);
+        Assert.Contains("textError [\"请输入正确的手机号\"]", tree);
         launcher.Send("set Launcher/objVerCode/inputAccount 13911112222", "click Launcher/objVerCode/btnGetVerCode", "wait 1.2");
         Assert.Matches("btnGetVerCode\\n\\s+Text \\[\"已发送 \\(5\\ds\\)\"\\]", launcher.Tree("Launcher/objVerCode"));
         SignInServer.SentCode("13911112222");

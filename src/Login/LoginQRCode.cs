@@ -18,9 +18,14 @@ namespace Login
                 public Button btnProtocol;
                 public GameObject objVerCode;
                 public GameObject objStartUp; 
+                string qrToken;
 
                 void OnEnable(){
                         RefreshQR();
+                }
+
+                void OnDisable(){
+                        qrToken = null;
                 }
 
                 void Start()
@@ -59,6 +64,7 @@ namespace Login
                         Sprite sprite = LoadUtils.LoadSpriteFromBase64(jsonObject["imageData"].ToString());
                         imgQR.GetComponent<Image>().sprite = sprite;
 
+                        qrToken = jsonObject["qrLoginToken"].ToString();
                         ScanQRAsync(jsonObject["qrLoginToken"].ToString(), jsonObject["qrLoginSignature"].ToString());
                         
                 }
@@ -67,6 +73,7 @@ namespace Login
                 {
                         string ret = await LoginAPI.ScanQRCode(qrLoginToken,qrLoginSignature);
                         UnityEngine.Debug.Log("Scan result:" + ret);
+                        if (qrLoginToken != qrToken) return;
                         if (string.IsNullOrEmpty(ret))
                         {
                                 ShowErrorMsg( "出错了,请重试");
@@ -89,6 +96,7 @@ namespace Login
                         string ret = await LoginAPI.AcceptQRCode(qrLoginToken,qrLoginSignature);
                         UnityEngine.Debug.Log("Accept result:" + (string.IsNullOrEmpty(ret) ? "empty" : "received"));
                         ObjQRMask.SetActive(false);
+                        if (qrLoginToken != qrToken) return;
                         if (string.IsNullOrEmpty(ret))
                         {
                                 ShowErrorMsg( "出错了,请重试");

@@ -40,7 +40,7 @@ namespace Login
                                 Sprite sprite = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
                                 imgAvatar.GetComponent<Image>().sprite = sprite;
                         }
-                       
+                        wr.Dispose();
                 }
 
                 void StartProcess(){

@@ -68,7 +68,7 @@ namespace Login
                         }else 
                         {
                                 textError.text = "请输入正确的手机号";
-                              
+                                btnGetVerCode.interactable = true;
                         }
                 }
 
@@ -78,8 +78,7 @@ namespace Login
                         {
                                 return true;
                         }
-                        inputAccount.text = "13800000000";
-                        return true;                                
+                        return false;                                
                 }
 
                 WaitForSeconds forSeconds = new WaitForSeconds(1f);
