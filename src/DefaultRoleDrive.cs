@@ -208,13 +208,13 @@ public class DefaultRoleDrive : MonoBehaviour
 
 		Transform leftEye;
 		if(human2skeleton.TryGetValue("LeftEye",out leftEye)){
-			// Rotate is relative, so these eye angles add on top of whatever pose the bone already
-			// has this frame.
-			leftEye.Rotate(eyeRotVec);
+			// Set, not added, so the eyes hold the tracked angle even when nothing resets the bone
+			// each frame.
+			leftEye.localEulerAngles = eyeRotVec;
 		}
 		Transform rightEye;
 		if(human2skeleton.TryGetValue("RightEye",out rightEye)){
-			rightEye.Rotate(eyeRotVec);
+			rightEye.localEulerAngles = eyeRotVec;
 		}
 		
 		if (AIHandler.body)

@@ -40,9 +40,10 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 
 						bsQudongElement.bs_name =tmpsp.sharedMesh.GetBlendShapeName(bsidx);
 						 
-						// A name that matches nothing stays at 52, which the shift at the end
-						// leaves alone. Chain order matters because Contains matches substrings.
-						bsQudongElement.idx_bs_use = 52;
+						// A name that matches nothing stays at 0, which the shift at the end
+						// makes -1, outside the expression array, so it drives nothing. Chain
+						// order matters because Contains matches substrings.
+						bsQudongElement.idx_bs_use = 0;
 						bsQudongElement.bias = 0;
 						bsQudongElement.gain = 1;
 						bsQudongElement.min_v = 0;
@@ -175,7 +176,7 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 							
 							// Shifts the 1-based table above to 0-based indices, so "BrowsD_L"
 							// drives expression 0.
-							if (bsQudongElement.idx_bs_use != 52) bsQudongElement.idx_bs_use -=1;
+							bsQudongElement.idx_bs_use -=1;
 						}catch(Exception ex){
 							Debug.Log(ex);
 						}
@@ -233,10 +234,9 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 
 		float bodyRatio = 0.5f;
 		float chestRatio = 0.7f;
-		// The indexer throws KeyNotFoundException if the avatar lacks these bones, unlike the
-		// TryGetValue form in DefaultRoleDrive.
-		human2skeleton["Neck"].localEulerAngles = new Vector3(-extend_exps[1] * 180f/Mathf.PI,-extend_exps[0] * 180f/Mathf.PI, extend_exps[2] * 180f/Mathf.PI) * bodyRatio;
-		human2skeleton["Chest"].localEulerAngles = new Vector3(-extend_exps[1]*180f/Mathf.PI*0.6f,-extend_exps[0] * 180f/Mathf.PI*0.6f, extend_exps[2] * 180f/Mathf.PI *0.2f) * chestRatio ;
+		// Neck and chest are optional humanoid bones, so an avatar without them skips them.
+		if (human2skeleton.TryGetValue("Neck", out var neck)) neck.localEulerAngles = new Vector3(-extend_exps[1] * 180f/Mathf.PI,-extend_exps[0] * 180f/Mathf.PI, extend_exps[2] * 180f/Mathf.PI) * bodyRatio;
+		if (human2skeleton.TryGetValue("Chest", out var chest)) chest.localEulerAngles = new Vector3(-extend_exps[1]*180f/Mathf.PI*0.6f,-extend_exps[0] * 180f/Mathf.PI*0.6f, extend_exps[2] * 180f/Mathf.PI *0.2f) * chestRatio ;
 		
 		
 		float [] vals_calc = new float[runtimeConfigInfo.bsInfo.Count];
@@ -273,7 +273,7 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 			AIHandler.KsBodyInfo bodyInfo=AIHandler.cur_body_info[0];
 			
 			human2skeleton["RightHand"].localRotation = Quaternion.identity;
-			human2skeleton["RightShoulder"].localRotation = bodyInfo.rot[13];
+			if (human2skeleton.TryGetValue("RightShoulder", out var rightShoulder)) rightShoulder.localRotation = bodyInfo.rot[13];
 
 			
 			human2skeleton["RightUpperArm"].localRotation = bodyInfo.rot[16];
@@ -282,7 +282,7 @@ public class DefaultRoleDriveCustomBs : MonoBehaviour
 
 			human2skeleton["LeftHand"].localRotation = Quaternion.identity;
 			
-			human2skeleton["LeftShoulder"].localRotation = bodyInfo.rot[14];
+			if (human2skeleton.TryGetValue("LeftShoulder", out var leftShoulder)) leftShoulder.localRotation = bodyInfo.rot[14];
 			
 			human2skeleton["LeftUpperArm"].localRotation = bodyInfo.rot[17];
 			

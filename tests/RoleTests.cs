@@ -15,7 +15,8 @@ public class RoleTests : IClassFixture<SignInServer>
     }
 
     // M4: the built-in list holds the built-in roles and then the default custom roles of DefaultCustomRoleSet.json;
-    // each chosen row shows its role in the View, and the last choice is in Scene.json after quitting.
+    // each chosen row shows its role in the View, comes back after the expression editor, and the last choice is in
+    // Scene.json after quitting.
     [Fact]
     public void BuiltInListShowsBuiltInAndDefaultCustomRoles()
     {
@@ -27,6 +28,9 @@ public class RoleTests : IClassFixture<SignInServer>
         string view = studio.Tree();
         Assert.Contains("\npsd-default-1\n  model\n", view);
         Assert.DoesNotContain("nvpu2(Clone)", view);
+        studio.Send("click " + Window + "/Panel_left/toggles5", "click " + Window + "/Panel_display_expression/tgs1",
+            "click " + Window + "/Panel_display_expression/Create_Panel/btnCreate", "click " + Window + "/Panel_display_editExp/btnSave");
+        Assert.Contains("\npsd-default-1\n  model\n", studio.Tree());
         studio.Send("quit");
         Assert.True(studio.Exited(10));
         JToken cache = JObject.Parse(File.ReadAllText(Path.Combine(studio.Data, "Scene.json")))["cache"];

@@ -1,4 +1,5 @@
 using System.IO;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>The View's camera and the face it tracks, in the single-mode program.</summary>
@@ -81,7 +82,8 @@ public class ViewTests : IClassFixture<SignInServer>
     }
 
     // M20: the tracked face drives a built-in role: the mouth opens and the neck turns. In the expression editor,
-    // where the drive is off, the face does not reach the role.
+    // where the drive is off, the face does not reach the role, and an eye slider holds the eyes at its angle. A saved
+    // expression drives a role's blend shape that its name maps, and not one whose name maps to no expression.
     [Fact]
     public void TheFaceDrivesARoleUnlessTheDriveIsOff()
     {
@@ -95,5 +97,16 @@ public class ViewTests : IClassFixture<SignInServer>
         string edited = studio.Tree("nvhai(Clone)");
         Assert.DoesNotContain("jawOpen", edited);
         Assert.Contains("Neck [at (0.00, 0.25, 0.00)]\n", edited);
+        string editor = Window + "/Panel_display_editExp", created = Window + "/Panel_display_expression/Create_Panel";
+        studio.Send("set " + editor + "/slidersPanel/eyeLookDown_L/slider 1", "wait 0.2");
+        Assert.Contains("LeftEye [turn (10.00, 0.00, 0.00)]", studio.Tree("nvhai(Clone)"));
+        studio.Send("wait 0.2");
+        Assert.Contains("LeftEye [turn (10.00, 0.00, 0.00)]", studio.Tree("nvhai(Clone)"));
+        studio.Send("set " + editor + "/slidersPanel/cheekBlush/slider 0.35", "click " + editor + "/btnSave");
+        studio.Tree();
+        var saved = (string)JObject.Parse(File.ReadAllText(Path.Combine(studio.Data, "Expression.json")))["createsExps"][1]["id"];
+        Choose(studio, 3);
+        studio.Send("click " + Window + "/Panel_left/toggles5", "click " + created + "/group/" + saved, "wait 0.3");
+        Assert.Equal("Body [eyeLookDown_L 100]", studio.Tree("xionggui2(Clone)/Body").Trim());
     }
 }

@@ -27,6 +27,8 @@ namespace AppMain
         public static bool is3d = false;
 
         private static PlayableGraph m_graph;
+        private static AnimationPlayableOutput m_output;
+        private static AnimationClipPlayable m_playable;
 
         //获取该角色2D动作数量
         public static void GetLive2DActionCount()
@@ -37,7 +39,7 @@ namespace AppMain
 
         public static void init()
         {
-            // Loads only while clips3d is empty, so repeat calls reuse the loaded clips and graph.
+            // Loads only while clips3d is empty, so repeat calls reuse the loaded clips.
             if (clips3d.Count == 0)
             {
                 //载入3D动作动画
@@ -92,9 +94,10 @@ namespace AppMain
                     }
                 }
                 #endregion
-
-                // Created only with the first load; Release destroys it and playAction needs it
-                // alive.
+            }
+            // Made again after Release destroys it, since playAction needs it alive.
+            if (!m_graph.IsValid())
+            {
                 m_graph = PlayableGraph.Create();
             }
         }
@@ -103,11 +106,17 @@ namespace AppMain
         /// </summary>
         public static void playAction(Animator anim, int index)
         {
-            // Each call adds a new output and playable to the shared graph; they are not removed
-            // before the next.
+            // The output and playable of the previous call are destroyed, so only the new one drives.
+            if (m_output.IsOutputValid())
+            {
+                m_graph.DestroyOutput(m_output);
+                m_graph.DestroyPlayable(m_playable);
+            }
             AnimationPlayableOutput animOutput = AnimationPlayableOutput.Create(m_graph, "AnimationOutput", anim);
             AnimationClipPlayable playable = AnimationClipPlayable.Create(m_graph, clips3d[index]);
             animOutput.SetSourcePlayable(playable);
+            m_output = animOutput;
+            m_playable = playable;
             m_graph.Play();
         }
 

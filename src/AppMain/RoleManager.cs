@@ -238,9 +238,9 @@ namespace AppMain
         /// </summary>
         public static void Clear()
         {
-            // This does not save the camera position or release a VRM context. ActiveTemp then
-            // restores the role backed up by ActiveEditRole, if there is one.
-            UnityEngine.Object.DestroyImmediate(roleCurrent);
+            // This does not save the camera position. ActiveTemp then restores the role backed up
+            // by ActiveEditRole, if there is one.
+            DestroyCurRole();
             curIndex = null;
             roleTypeCurrent = RoleType.Null;
             ActiveTemp();

@@ -40,6 +40,12 @@ namespace UnityEngine.Playables
             data.playing = false;
             Engine.AnimationStep -= data.Step;
         }
+        public void DestroyOutput<U>(U output) where U : struct, IPlayableOutput
+        {
+            if (IsValid() && output is AnimationPlayableOutput o) data.outputs.RemoveAll(x => x.slot == o.slot);
+        }
+        // A playable here is only its clip, which holds nothing to free.
+        public void DestroyPlayable<U>(U playable) where U : struct, IPlayable { }
     }
 
     public struct Playable : IPlayable
@@ -55,6 +61,8 @@ namespace UnityEngine.Playables
             if (output is AnimationPlayableOutput o && o.slot != null)
                 o.slot.source = sourcePlayable is AnimationClipPlayable c ? c.clip : sourcePlayable is Playable p ? p.clip : null;
         }
+        public static bool IsOutputValid<U>(this U output) where U : struct, IPlayableOutput
+            => output is AnimationPlayableOutput o && o.slot?.graph != null && !o.slot.graph.destroyed && o.slot.graph.outputs.Exists(x => x.slot == o.slot);
     }
 }
 
@@ -71,14 +79,14 @@ namespace UnityEngine.Animations
 
     public struct AnimationPlayableOutput : IPlayableOutput
     {
-        internal sealed class Slot { public Animator animator; public AnimationClip source; }
+        internal sealed class Slot { public Animator animator; public AnimationClip source; public PlayableGraph.Data graph; }
         internal Slot slot;
         internal Animator animator => slot?.animator;
         internal AnimationClip source => slot?.source;
 
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
         {
-            var o = new AnimationPlayableOutput { slot = new Slot { animator = target } };
+            var o = new AnimationPlayableOutput { slot = new Slot { animator = target, graph = graph.data } };
             if (target) target.CaptureRest();
             graph.data?.outputs.Add(o);
             return o;
