@@ -102,6 +102,26 @@ public class StudioTests : IClassFixture<SignInServer>
         Assert.Contains("\"checksum\": \"" + md5 + "\"", File.ReadAllText(Path.Combine(data, "MaterialDB.json")));
     }
 
+    // M19: a download that cannot succeed ends: a resource whose digest never matches is fetched once from each
+    // source, and a material the detail request has no entry for fails without an exception.
+    [Fact]
+    public void MaterialDownloadThatFailsEnds()
+    {
+        foreach (string user in new[] { "md5-mismatch", "no-detail" })
+        {
+            string data = Directory.CreateTempSubdirectory("studio").FullName;
+            File.WriteAllText(Path.Combine(data, "User.json"), Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user\":{\"id\":\"" + user + "\",\"name\":\"老用户\"}}")));
+            using var studio = Start(data);
+            studio.WaitFor("material id:52161,checksum:");
+            studio.Send("wait 1", "context Single/AppManager TestDownload", "wait 3");
+            studio.Tree();
+            string output = studio.Output;
+            Assert.Equal(user == "md5-mismatch" ? 2 : 0, output.Split('\n').Count(l => l.StartsWith("[Log] DownloadFilesState url:") && l.Contains("res_52161")));
+            Assert.DoesNotContain("Exception", output);
+            Assert.False(File.Exists(Path.Combine(data, "Material/Update/52161/config.json")));
+        }
+    }
+
     // M18: quitting saves the scene cache; the next start restores the role.
     [Fact]
     public void QuitSavesTheSceneAndTheNextStartRestoresIt()

@@ -116,12 +116,14 @@ namespace MaterialDownload
                                 {
                                         var responseInfo = JsonMapper.ToObject<MaterialDownloadDetailInfo>(response);
                                         Loom.QueueOnMainThread(detailInfoCallBack, responseInfo);
+                                        return;
                                 }
                         }
                         catch (Exception e)
                         {
                                 Debug.LogError(e.ToString());
                         }
+                        Loom.QueueOnMainThread(detailInfoCallBack, null);
                 }
 
                 private void GetTotalInfoResponse(Action<System.Object> totalInfoCallBack, string response)
@@ -135,6 +137,7 @@ namespace MaterialDownload
                                         {
                                                 responseInfo.Init();
                                                 Loom.QueueOnMainThread(totalInfoCallBack, responseInfo);
+                                                return;
                                         }
                                 }
                         }
@@ -142,6 +145,7 @@ namespace MaterialDownload
                         {
                                 Debug.LogError(e.ToString());
                         }
+                        Loom.QueueOnMainThread(totalInfoCallBack, null);
                 }
 
                 //发送数据
@@ -198,6 +202,7 @@ namespace MaterialDownload
                                                 Debug.Log("MaterialDownloadManager SendMessage request url:" + url
                                                           + ",params:" + sb.ToString());
                                         }
+                                        requestStream.Close();
 
                                         webRequest.BeginGetResponse(responseResult =>
                                         {
@@ -205,7 +210,7 @@ namespace MaterialDownload
                                                 {
                                                         var responseRequest =
                                                                 responseResult.AsyncState as HttpWebRequest;
-                                                        var httpWebResponse =
+                                                        using var httpWebResponse =
                                                                 responseRequest.EndGetResponse(responseResult) as
                                                                         HttpWebResponse;
                                                         string responseContent = new StreamReader(
@@ -219,6 +224,7 @@ namespace MaterialDownload
                                                 catch (Exception e)
                                                 {
                                                         Debug.LogError(e.ToString());
+                                                        callback(callback2, "");
                                                 }
                                         }, webRequest);
                                 }

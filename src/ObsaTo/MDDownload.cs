@@ -147,13 +147,14 @@ namespace ObsaTo
             }
 
             /// <summary>
-            /// If the response is not MaterialDownloadDetailInfo, obj becomes null and
-            /// AddMaterialDetailInfo dereferences it.
+            /// A failed request passes null, which adds nothing, so the run ends in the failed
+            /// state.
             /// </summary>
             private void GetDetailInfoResponse(object obj)
             {
                 MaterialDownloadDetailInfo materialDownloadDetailInfo = obj as MaterialDownloadDetailInfo;
-                AppManager.MDManager.AddMaterialDetailInfo(materialDownloadDetailInfo);
+                if (materialDownloadDetailInfo != null)
+                    AppManager.MDManager.AddMaterialDetailInfo(materialDownloadDetailInfo);
 
                 // The entry is read back by id because the response can hold several items; an id
                 // missing from it ends in the failed state.
@@ -259,10 +260,9 @@ namespace ObsaTo
                     {
                         //校验不通过，需要删除下载内容
                         File.Delete(resDownloadFile);
-                        // A mismatch deletes the file and downloads again from the same m_Index,
-                        // so a source that keeps serving a bad file loops between these two states
-                        // and never reaches the failure state.
-                        ChangeState<DownloadFilesState>(fsm);
+                        // A mismatch deletes the file and fails this source; the failed state tries
+                        // the fallback once, then ends the run.
+                        ChangeState<UpdateFailedState>(fsm);
 
                     }
                 }
@@ -387,8 +387,8 @@ namespace ObsaTo
             public override void OnEnter(IFsm<MDDownload> fsm)
             {
                 // The first failure switches to the fallback source at index 1 and downloads
-                // again; a second failure ends the run with false.
-                if (fsm.Owner.m_Index == 0)
+                // again; a second failure, or one with no detail info loaded, ends the run with false.
+                if (fsm.Owner.m_Index == 0 && fsm.Owner.materialDetailInfo != null)
                 {
                     fsm.Owner.m_Index = 1;
                     ChangeState<DownloadFilesState>(fsm);
