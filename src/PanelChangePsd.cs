@@ -211,15 +211,16 @@ public class PanelChangePsd : MonoBehaviour
             }
             if (progress_result.data.percent < 100 && progress_result.data.finished == 0)
             {
-                textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", progress_result.data.percent);
+                textUpState.text = fileTitle + string.Format(" 上传进度：{0}%", progress_result.data.percent);
                 // Progress only moves forward, so a lower reported percent never pulls the slider
                 // back.
                 if (progress_result.data.percent > sliderProgress.value)
                 {
                     sliderProgress.value = progress_result.data.percent;
                 }
-                yield return null;
             }
+            // Each poll waits a frame, whatever percent says.
+            yield return null;
         }
         while (progress_result.data.finished <= 0);
 
@@ -240,7 +241,7 @@ public class PanelChangePsd : MonoBehaviour
             yield break;
         }
 
-        textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", 100);
+        textUpState.text = fileTitle + string.Format(" 上传进度：{0}%", 100);
         sliderProgress.value = 100;
         // On success, errorMsg carries suggestions, shown in a success dialog rather than as an
         // error.
@@ -256,8 +257,8 @@ public class PanelChangePsd : MonoBehaviour
         Debug.Log("########### getprogress bodyUrl: " + progress_result.data.bodyUrl);
 
         yield return new WaitForSeconds(2);
-        // Downloads run in order model, face, body. Any failure aborts, leaves the role unchanged
-        // and keeps earlier files in the new folder.
+        // Downloads run in order model, face, body, each request disposed once read. Any failure
+        // aborts, leaves the role unchanged and keeps earlier files in the new folder.
         UnityWebRequest uwr = new UnityWebRequest(resUrl.data.fbxUrl, UnityWebRequest.kHttpVerbGET);
         uwr.downloadHandler = new DownloadHandlerFile(fbxPath);
         yield return uwr.SendWebRequest();
@@ -267,11 +268,13 @@ public class PanelChangePsd : MonoBehaviour
             AppMain.CustomRoleData.cacheModelAdress = null;
             Debug.LogError(uwr.error);
             UpLoadingError("上传Psd成功，模型信息有误|请在网络条件良好得情况下手动重新上传试试吧！\n" + uwr.error, "下载模型失败：");
+            uwr.Dispose();
             yield break;
         }
         else
         {
             Debug.Log("File successfully downloaded and saved to " + fbxPath);
+            uwr.Dispose();
         }
 
         uwr = new UnityWebRequest(resUrl.data.faceUrl, UnityWebRequest.kHttpVerbGET);
@@ -283,11 +286,13 @@ public class PanelChangePsd : MonoBehaviour
             AppMain.CustomRoleData.cacheModelAdress = null;
             Debug.LogError(uwr.error);
             UpLoadingError("上传Psd成功，脸部信息有误|请在网络条件良好得情况下手动重新上传试试吧！\n" + uwr.error, "下载脸部贴图失败：");
+            uwr.Dispose();
             yield break;
         }
         else
         {
             Debug.Log("File successfully downloaded and saved to " + facetexPath);
+            uwr.Dispose();
         }
 
         uwr = new UnityWebRequest(resUrl.data.bodyUrl, UnityWebRequest.kHttpVerbGET);
@@ -299,11 +304,13 @@ public class PanelChangePsd : MonoBehaviour
             AppMain.CustomRoleData.cacheModelAdress = null;
             Debug.LogError(uwr.error);
             UpLoadingError("上传Psd成功，身体信息有误|请在网络条件良好得情况下手动重新上传试试吧！\n" + uwr.error, "下载身体贴图失败：");
+            uwr.Dispose();
             yield break;
         }
         else
         {
             Debug.Log("File successfully downloaded and saved to " + bodytexPath);
+            uwr.Dispose();
         }
 
         textUpState.text = "";

@@ -241,17 +241,18 @@ public class PanelCreate1View : MonoBehaviour
 
             if (progress_result.data.percent < 100 && progress_result.data.finished == 0)
             {
-                textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", progress_result.data.percent);
+                textUpState.text = fileTitle + string.Format(" 上传进度：{0}%", progress_result.data.percent);
                 // The slider only moves forward, so an older percent never makes it go back.
                 if (progress_result.data.percent > sliderProgress.value)
                 {
                     sliderProgress.value = progress_result.data.percent;
                 }
-                yield return null;
             }
+            // Each poll waits a frame, whatever percent says.
+            yield return null;
         } while (progress_result.data.finished <= 0);
 
-        textUpState.text = string.Format(fileTitle + " 上传进度：{0}%", 100);
+        textUpState.text = fileTitle + string.Format(" 上传进度：{0}%", 100);
         sliderProgress.value = 100;
         // On success the server's errorMsg holds hints, which are shown in the success box.
         if (!string.IsNullOrEmpty(progress_result.data.errorMsg))
@@ -269,8 +270,8 @@ public class PanelCreate1View : MonoBehaviour
         // Waits 2 seconds before the first download starts.
         yield return new WaitForSeconds(2);
         
-        // Model, face and body are downloaded in that order; any failure stops the rest and no
-        // role is added.
+        // Model, face and body are downloaded in that order, each request disposed once read; any
+        // failure stops the rest and no role is added.
         UnityWebRequest uwr =
             new UnityWebRequest(resUrl.data.fbxUrl, "GET");
         uwr.downloadHandler =new DownloadHandlerFile(newRole.fbx);
@@ -281,11 +282,13 @@ public class PanelCreate1View : MonoBehaviour
             UpLoadingError("上传Psd成功，模型信息有误|请在网络条件良好得情况下手动重新上传试试吧！\n" + uwr.error,
                 "下载模型失败：");
             BIUpdatePsd(false);
+            uwr.Dispose();
             yield break;
         }
         else
         {
             Debug.Log("File successfully downloaded and saved to " + newRole.fbx);
+            uwr.Dispose();
 
             uwr = new UnityWebRequest(resUrl.data.faceUrl, "GET");
             uwr.downloadHandler =new DownloadHandlerFile(newRole.facetex);
@@ -296,11 +299,13 @@ public class PanelCreate1View : MonoBehaviour
                 UpLoadingError("上传Psd成功，脸部信息有误|请在网络条件良好得情况下手动重新上传试试吧！\n" + uwr.error,
                     "下载脸部贴图失败：");
                 BIUpdatePsd(false);
+                uwr.Dispose();
                 yield break;
             }
             else
             {
                 Debug.Log("File successfully downloaded and saved to " + newRole.facetex);
+                uwr.Dispose();
 
                 uwr = new UnityWebRequest(resUrl.data.bodyUrl, "GET");
                 uwr.downloadHandler =new DownloadHandlerFile(newRole.bodytex);
@@ -311,12 +316,14 @@ public class PanelCreate1View : MonoBehaviour
                     UpLoadingError("上传Psd成功，身体信息有误|请在网络条件良好得情况下手动重新上传试试吧！\n" + uwr.error,
                         "下载身体贴图失败：");
                     BIUpdatePsd(false);
+                    uwr.Dispose();
 
                     yield break;
                 }
                 else
                 {
                     Debug.Log("File successfully downloaded and saved to " + newRole.bodytex);
+                    uwr.Dispose();
 
                     textUpState.text = "";
                 }

@@ -57,9 +57,10 @@ public class PanelDefaultRoleView : MonoBehaviour {
             var iFinal = RoleManager.rolePaths.Length / 2 + i;
             var item = RoleManager.defaultCustomRoles.roles[i];
             var icontex = LoadUtils.loadTexture(item.icon, false);
-            // Default custom roles are matched by id, which is only read from the cache when it
-            // holds a Custom choice.
-            InitRole(iFinal, !string.IsNullOrEmpty(customSelId) && item.id == customSelId, item.name, icontex);
+            // Default custom roles are matched by their flat index, which a Default choice made on
+            // this panel holds, or by id, which is only read from the cache when it holds a Custom
+            // choice.
+            InitRole(iFinal, iFinal == index || !string.IsNullOrEmpty(customSelId) && item.id == customSelId, item.name, icontex);
         }
     }
 

@@ -325,14 +325,22 @@ public class PanelLive2DRoleView : MonoBehaviour
                     LoadUtils.CopyFolder(sourceFile, path);
                     // Builds the fixed entry file name main.model3.json next to the copied files,
                     // so the role always loads from the same name whatever the picked file was
-                    // called. File.Copy throws if main.model3.json already exists in the folder.
-                    File.Copy(path + "/" + name, path + "/main.model3.json");
-                    // Index 0 is used for the new role because the activation and the icon request
-                    // below address roles[0] and roles[index_RightClick] on that assumption.
+                    // called. A main.model3.json copied from the folder is replaced by the picked
+                    // file, and a picked file of that name is already in place.
+                    if (name != "main.model3.json")
+                        File.Copy(path + "/" + name, path + "/main.model3.json", true);
+                    // Index 0 is used for the new role because the activation below addresses
+                    // roles[0] on that assumption.
                     index_RightClick = 0;
                     // Blend shape info has to be built before Instance2Json, so the saved JSON and
-                    // the reload in the rendering process already carry the parameter list.
-                    InitBlendShape(role);
+                    // the reload in the rendering process already carry the parameter list. A model
+                    // that does not load is not imported: its role and copied files go again.
+                    if (!InitBlendShape(role))
+                    {
+                        Live2DRoleData.data.roles.Remove(role);
+                        Directory.Delete(path, true);
+                        return;
+                    }
                     Live2DRoleData.Instance2Json();
                     ProcessSender.Instance.DoProcessCall(new FunCall()
                     {
@@ -351,22 +359,28 @@ public class PanelLive2DRoleView : MonoBehaviour
                     });
                     SetSelected(role.id, role.name);
                     Facade.Instance.SendNotification("switch_role", RoleType.Live2D.ToString() + ":" + role.id);
-                    StartCoroutine(getIcon());
+                    StartCoroutine(getIcon(role.icon));
                     AutoMapperAnimoji();
                 }
             }
         }
     }
     
-    private void InitBlendShape(Live2DRole role)
+    /// <summary>
+    /// Returns false when the role's model does not load.
+    /// </summary>
+    private bool InitBlendShape(Live2DRole role)
     {
         if(role==null||string.IsNullOrEmpty(role.json))
         {
-            return;
+            return false;
         }
         GameObject go = LoadModelTemp(role.json);
-        // LoadModelTemp returns null when the file is missing or fails to load, so these lines
-        // need a loadable model.
+        // LoadModelTemp returns null when the file is missing or fails to load.
+        if (go == null)
+        {
+            return false;
+        }
         var cubismModel = go.FindCubismModel();
         var pars = cubismModel.Parameters;
         // Existing blend shape info is kept; the list is only rebuilt when it is missing or empty.
@@ -402,6 +416,7 @@ public class PanelLive2DRoleView : MonoBehaviour
         // expressions are combined.
         GameObject.Destroy(go);
         Live2DBSMapperUtility.CombiExpression(role.runtimeConfigInfo);
+        return true;
     }
 
 
@@ -444,7 +459,7 @@ public class PanelLive2DRoleView : MonoBehaviour
         });
         Facade.Instance.SendNotification("switch_role", RoleType.Live2D.ToString() + ":" + Live2DRoleData.data.roles[0].id);
     }
-    IEnumerator getIcon()
+    IEnumerator getIcon(string icon)
     {
         loading = true;
         // The short wait gives the rendering process time to activate the new model before the
@@ -456,7 +471,7 @@ public class PanelLive2DRoleView : MonoBehaviour
             className = "RoleManager",
             MethodName = "genIcon",
             parameters = new FunParam[]{
-                new FunParam{StringValue=Live2DRoleData.data.roles[index_RightClick].icon,},
+                new FunParam{StringValue=icon,},
                 new FunParam{Vector3Value=JsonUtility.ToJson(Vector3.up),},
                 new FunParam{Vector3Value=JsonUtility.ToJson(Vector3.zero),},
                 new FunParam{BoolValue="true",},

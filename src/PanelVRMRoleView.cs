@@ -220,10 +220,10 @@ public class PanelVRMRoleView : MonoBehaviour
 
             EventListener.Get(newToggle).onLeftClick = (e) =>
             {
-                // ActiveRole reads index_RightClick after yielding a frame. It must therefore be
-                // set before the coroutine starts, and a later hover can change it in between.
+                // ActiveRole takes the clicked index, so a hover before it resumes does not change
+                // the role it activates.
                 index_RightClick = index;
-                StartCoroutine(ActiveRole(index.ToString()));
+                StartCoroutine(ActiveRole(index));
                 SetSelected(newToggle.name, VRMRoleData.data.roles[index].name, VRMRoleData.data.roles[index].isMMD);
                 newToggle.GetComponent<Toggle>().isOn = true;
             };
@@ -263,7 +263,7 @@ public class PanelVRMRoleView : MonoBehaviour
     /// Shows the loading mask and yields one frame so it is drawn before the blocking activation
     /// call.
     /// </summary>
-    IEnumerator ActiveRole(string index)
+    IEnumerator ActiveRole(int index)
     {
         Facade.Instance.SendNotification("mask_windowLoading", true);
         yield return null;
@@ -274,13 +274,12 @@ public class PanelVRMRoleView : MonoBehaviour
             className = "RoleManager",
             MethodName = "ActiveVRM",
             parameters = new FunParam[] {
-                new FunParam{ IntValue = index_RightClick.ToString()},
-                new FunParam{ BoolValue = VRMRoleData.data.roles[index_RightClick].isMMD.ToString()}
+                new FunParam{ IntValue = index.ToString()},
+                new FunParam{ BoolValue = VRMRoleData.data.roles[index].isMMD.ToString()}
             }
         });
         Facade.Instance.SendNotification("mask_windowLoading", false);
-        // This sends the list index, while other callers send the role id after "VRM:".
-        Facade.Instance.SendNotification("switch_role", RoleType.VRM + ":" + index);
+        Facade.Instance.SendNotification("switch_role", RoleType.VRM + ":" + VRMRoleData.data.roles[index].id);
     }
 
     void SetSelected(string id, string roleName, bool isMMD)
@@ -392,11 +391,19 @@ public class PanelVRMRoleView : MonoBehaviour
             File.Copy(filePath, vrmrole.vrm);
         }
         
-        // Index 0 is used as if the new role were first in the list. ActiveVRM, getIcon and
-        // AutoMapperAnimoji all rely on AddItem placing it there.
+        // Index 0 is used as if the new role were first in the list. ActiveVRM and
+        // AutoMapperAnimoji rely on AddItem placing it there.
         index_RightClick = 0;
         // Blend shapes are filled in before saving, so the first JSON write already includes them.
-        InitBlendShape(vrmrole);
+        // A VRM that does not load is not imported: its role, files and placeholder go again.
+        if (!InitBlendShape(vrmrole))
+        {
+            VRMRoleData.data.roles.Remove(vrmrole);
+            Directory.Delete(path, true);
+            Destroy(newToggle);
+            Facade.Instance.SendNotification("enable_left", true);
+            yield break;
+        }
         VRMRoleData.Instance2Json();
         ProcessSender.Instance.DoProcessCall(new FunCall { Namespace = "AppMain", className = "VRMRoleData", MethodName = "Json2Instance" });
         ProcessSender.Instance.DoProcessCall(new FunCall
@@ -412,7 +419,7 @@ public class PanelVRMRoleView : MonoBehaviour
         });
         SetSelected(vrmrole.id, vrmrole.name, vrmrole.isMMD);
         Facade.Instance.SendNotification("switch_role", RoleType.VRM + ":" + vrmrole.id);
-        StartCoroutine(getIcon());
+        StartCoroutine(getIcon(vrmrole.icon));
         Facade.Instance.SendNotification("enable_left", true);
         if (!vrmrole.isMMD)
         {
@@ -429,15 +436,20 @@ public class PanelVRMRoleView : MonoBehaviour
 
     /// <summary>
     /// Creates a default expression map for a VRM role only when it has none. It loads a temporary
-    /// model to list every blend shape, then destroys it.
+    /// model to list every blend shape, then destroys it. Returns false when that model does not
+    /// load.
     /// </summary>
-    private void InitBlendShape(VRMRole role)
+    private bool InitBlendShape(VRMRole role)
     {
         if (role == null || string.IsNullOrEmpty(role.vrm) || role.isMMD)
         {
-            return;
+            return true;
         }
         var temp = LoadModelTemp(role.vrm); 
+        if (temp == null)
+        {
+            return false;
+        }
         SkinnedMeshRenderer[] smrs = temp.GetComponentsInChildren<SkinnedMeshRenderer>();
         if (role.runtimeConfigInfo == null || role.runtimeConfigInfo.bsInfo == null || role.runtimeConfigInfo.bsInfo.Count == 0)
         {
@@ -496,6 +508,7 @@ public class PanelVRMRoleView : MonoBehaviour
             }
         }
         Destroy(temp);
+        return true;
     }
 
     private void AutoMapperAnimoji()
@@ -567,10 +580,10 @@ public class PanelVRMRoleView : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits 0.1 s so the other process can finish activating before it renders the icon. The icon
-    /// path is taken from index_RightClick.
+    /// Waits 0.1 s so the other process can finish activating before it renders the icon into the
+    /// given path.
     /// </summary>
-    IEnumerator getIcon()
+    IEnumerator getIcon(string icon)
     {
         yield return new WaitForSeconds(.1f);
         ProcessSender.Instance.DoProcessCall(new FunCall
@@ -580,7 +593,7 @@ public class PanelVRMRoleView : MonoBehaviour
             MethodName = "genIcon",
             parameters = new FunParam[]
             {
-                new FunParam{ StringValue = VRMRoleData.data.roles[index_RightClick].icon },
+                new FunParam{ StringValue = icon },
                 new FunParam{ Vector3Value = JsonUtility.ToJson(new Vector3(0, 1, 2)) },
                 new FunParam{ Vector3Value = JsonUtility.ToJson(new Vector3(0, -180, 0)) },
                 new FunParam{ BoolValue = "false" },

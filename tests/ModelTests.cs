@@ -20,12 +20,17 @@ public class ModelTests : IClassFixture<SignInServer>
 
     static JToken Saved(Studio studio, string file) => JObject.Parse(File.ReadAllText(Path.Combine(studio.Data, file)));
 
-    // M9: a .pmx and a .vrm are imported and listed; 一键匹配 maps the VRM role's blend shapes by their names and by
-    // the VRM groups that bind them; choosing the MMD role shows its model instead.
+    // M9: a .vrm that does not parse is not imported; a .pmx and a .vrm are imported and listed; 一键匹配 maps the VRM
+    // role's blend shapes by their names and by the VRM groups that bind them; choosing the MMD role shows its model
+    // instead.
     [Fact]
     public void VrmAndMmdModelsAreImportedMappedAndChosen()
     {
+        string broken = Path.Combine(Directory.CreateTempSubdirectory("model").FullName, "Broken.vrm");
+        File.WriteAllText(broken, "not a model");
         using var studio = StudioTests.Start();
+        Import(studio, broken);
+        Assert.DoesNotContain("processObj", studio.Tree(Models));
         Import(studio, ModelFiles.Pmx());
         Import(studio, ModelFiles.Vrm());
         studio.Send("click UI_root/DoubleButtonBox/btnOk");
@@ -34,6 +39,7 @@ public class ModelTests : IClassFixture<SignInServer>
         Assert.Contains("[input \"Dancer\"]", list);
         var roles = Saved(studio, "VRMRole.json")["roles"];
         Assert.Equal(new[] { false, true }, roles.Select(r => (bool)r["isMMD"]));
+        Assert.Equal(2, Directory.GetDirectories(Path.Combine(studio.Data, "VRMRole")).Length);
         var map = roles[0]["runtimeConfigInfo"]["mapList"];
         // Blink_L by its own name to 左眼闭合 (slot 8), Mouth by its group "A" to 张嘴 (slot 24).
         Assert.Equal((0, 1), ((int)map[8], (int)map[24]));

@@ -66,18 +66,24 @@ public class RoleTests : IClassFixture<SignInServer>
     }
 
     // M8: a model3.json picked in the open-file dialog is copied into its role folder with its parameters as blend
-    // shapes and listed; chosen again after a built-in role, it shows in the View and its motions fill the action
+    // shapes and listed (an older main.model3.json beside it is replaced); a main.model3.json whose moc3 is missing
+    // is not imported; chosen again after a built-in role, it shows in the View and its motions fill the action
     // list; it is renamed, and deleted with its folder after the confirm box.
     [Fact]
     public void Live2DRoleIsImportedChosenRenamedAndDeleted()
     {
         string model = Live2DModel.Write(Directory.CreateTempSubdirectory("live2d").FullName, "hiyori",
             new[] { "ParamAngleX", "ParamMouthOpenY" }, "idle", "wave");
+        File.WriteAllText(Path.Combine(Path.GetDirectoryName(model), "main.model3.json"), "{}");
+        string broken = Live2DModel.Write(Directory.CreateTempSubdirectory("live2d").FullName, "main", new[] { "ParamAngleY" });
+        File.Delete(Path.Combine(Path.GetDirectoryName(broken), "main.moc3"));
         using var studio = StudioTests.Start();
         string group = Roles + "/Panel_Live2D/scrollView/group";
-        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + model, "click " + group + "/addmodel", "wait 0.5");
+        studio.Send("click " + Window + "/Panel_left/toggles1", "click " + Roles + "/toggles2", "file " + broken, "click " + group + "/addmodel",
+            "file " + model, "click " + group + "/addmodel", "wait 0.5");
         studio.Tree();
         JToken role = Assert.Single(RolesIn(studio.Data, "Live2DRole.json"));
+        Assert.Single(Directory.GetDirectories(Path.Combine(studio.Data, "Live2DRole")));
         string id = (string)role["id"], folder = Path.Combine(studio.Data, "Live2DRole", id);
         Assert.Equal("hiyori", (string)role["name"]);
         Assert.Equal(new[] { "ParamAngleX", "ParamMouthOpenY" }, role["runtimeConfigInfo"]["bsInfo"].Select(b => (string)b["bs_name"]));
