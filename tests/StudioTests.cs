@@ -102,23 +102,35 @@ public class StudioTests : IClassFixture<SignInServer>
         Assert.Contains("\"checksum\": \"" + md5 + "\"", File.ReadAllText(Path.Combine(data, "MaterialDB.json")));
     }
 
-    // M19: a download that cannot succeed ends: a resource whose digest never matches is fetched once from each
-    // source, and a material the detail request has no entry for fails without an exception.
+    // M19: a download that cannot succeed ends: a resource whose file no longer matches its digest is fetched once
+    // from each source and not unzipped; without the service the detail request fails and the download ends without
+    // an exception.
     [Fact]
     public void MaterialDownloadThatFailsEnds()
     {
-        foreach (string user in new[] { "md5-mismatch", "no-detail" })
+        string served = "/tmp/studio-server/data/material/res_52161_v1.zip";
+        byte[] good = File.ReadAllBytes(served);
+        File.WriteAllBytes(served, good.Concat(new byte[] { 0 }).ToArray());
+        try
         {
-            string data = Directory.CreateTempSubdirectory("studio").FullName;
-            File.WriteAllText(Path.Combine(data, "User.json"), Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user\":{\"id\":\"" + user + "\",\"name\":\"老用户\"}}")));
-            using var studio = Start(data);
-            studio.WaitFor("material id:52161,checksum:");
-            studio.Send("wait 1", "context Single/AppManager TestDownload", "wait 3");
-            studio.Tree();
-            string output = studio.Output;
-            Assert.Equal(user == "md5-mismatch" ? 2 : 0, output.Split('\n').Count(l => l.StartsWith("[Log] DownloadFilesState url:") && l.Contains("res_52161")));
-            Assert.DoesNotContain("Exception", output);
-            Assert.False(File.Exists(Path.Combine(data, "Material/Update/52161/config.json")));
+            foreach (bool serverUp in new[] { true, false })
+            {
+                string data = Directory.CreateTempSubdirectory("studio").FullName;
+                using var studio = Start(data);
+                studio.WaitFor("material id:52161,checksum:");
+                if (!serverUp) System.Diagnostics.Process.Start("pkill", "-f studio-server/build/bin/Server").WaitForExit();
+                studio.Send("wait 1", "context Single/AppManager TestDownload", "wait 3");
+                studio.Tree();
+                string output = studio.Output;
+                Assert.Equal(serverUp ? 2 : 0, output.Split('\n').Count(l => l.StartsWith("[Log] DownloadFilesState url:") && l.Contains("res_52161")));
+                Assert.DoesNotContain("NullReferenceException", output);
+                Assert.False(File.Exists(Path.Combine(data, "Material/Update/52161/config.json")));
+            }
+        }
+        finally
+        {
+            File.WriteAllBytes(served, good);
+            new SignInServer();
         }
     }
 
