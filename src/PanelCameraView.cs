@@ -55,7 +55,7 @@ public class PanelCameraView : MonoBehaviour
                 // do not pile up in memory.
                 tex = new Texture2D(faceImage.width, faceImage.height, TextureFormat.RGB24, false);
                 // The raw bytes must match RGB24 at the given size, three bytes per pixel, or
-                // LoadRawTextureData throws and is logged below.
+                // LoadRawTextureData throws, and the new texture is destroyed and logged below.
                 tex.LoadRawTextureData(faceImage.bytes);
                 tex.Apply();
                 if (camRaw.texture != null)
@@ -68,6 +68,7 @@ public class PanelCameraView : MonoBehaviour
             }
             catch (Exception e)
             {
+                Destroy(tex);
                 Debug.LogError(e.ToString());
             }
         }

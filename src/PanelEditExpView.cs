@@ -119,13 +119,16 @@ public class PanelEditExpView : MonoBehaviour
     /// </summary>
     private void SetContentSize()
     {
-        // Height is zeroed first, then set to the sum of the child heights.
+        // Height is zeroed first, then set to the sum of the shown child heights.
         contentRect.sizeDelta = new Vector2(contentRect.rect.width, 0f);
 
         float height = 0;
         for (int i = 0; i < contentRect.childCount; i++)
         {
-            height += contentRect.GetChild(i).GetComponent<RectTransform>().rect.height;
+            if (contentRect.GetChild(i).gameObject.activeSelf)
+            {
+                height += contentRect.GetChild(i).GetComponent<RectTransform>().rect.height;
+            }
         }
 
         contentRect.sizeDelta = new Vector2(contentRect.rect.width, height);
@@ -404,9 +407,16 @@ public class PanelEditExpView : MonoBehaviour
         curExp.transTime = float.TryParse(inputTime.text, out float f) ? f : 0;
         for (int i = 0; i < sliderInputs.Count; i++)
         {
-            // bss must already hold at least sliderInputs.Count entries, or this assignment
-            // throws.
-            curExp.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            // Stored data with fewer channels than there are sliders gets the channels it lacks
+            // added.
+            if (i < curExp.expbs[0].bss.Count)
+            {
+                curExp.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            }
+            else
+            {
+                curExp.expbs[0].bss.Add(new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue()));
+            }
         }
 
         if (ExpressionData.editingIndex == -1)
@@ -509,7 +519,14 @@ public class PanelEditExpView : MonoBehaviour
         cloneExp.transTime = float.TryParse(inputTime.text, out float f) ? f : 0;
         for (int i = 0; i < sliderInputs.Count; i++)
         {
-            cloneExp.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            if (i < cloneExp.expbs[0].bss.Count)
+            {
+                cloneExp.expbs[0].bss[i] = new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue());
+            }
+            else
+            {
+                cloneExp.expbs[0].bss.Add(new ExpressionBs(sliderInputs[i].name, sliderInputs[i].GetValue()));
+            }
         }
 
         AppMain.ExpressionData.editingIndex = -1;

@@ -147,6 +147,11 @@ public class PanelExpMappingView : MonoBehaviour
 
     void ClearMapping()
     {
+        if (configInfo == null)
+        {
+            return;
+        }
+
         for (int i = 0; i < mappers.Count; i++)
         {
             mappers[i].dpShape.value = 0;
@@ -419,7 +424,10 @@ public class PanelExpMappingView : MonoBehaviour
                     (
                         (selected) =>
                         {
-                            configInfo.mapList[index] = selected-1;
+                            if (configInfo != null)
+                            {
+                                configInfo.mapList[index] = selected-1;
+                            }
                         }
                     );
                 }
@@ -495,7 +503,10 @@ public class PanelExpMappingView : MonoBehaviour
                 (
                     (selected) =>
                     {
-                        configInfo.expExpandList[index].map = selected - 1;
+                        if (configInfo != null)
+                        {
+                            configInfo.expExpandList[index].map = selected - 1;
+                        }
                     }
                 );
             }

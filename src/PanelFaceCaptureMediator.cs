@@ -328,11 +328,12 @@ public class PanelFaceCaptureMediator : Mediator
         {
             int index = SettingData.CameraIndex;
 
-            // A saved camera index outside the new list falls back to 0 and is saved.
+            // A saved camera index outside the new list falls back to 0, which is saved and
+            // opened.
             if (index < 0 || index >= showNames.Count)
             {
                 index = 0;
-                SettingData.CameraIndex = index;
+                OnCameraChanged(index);
             }
 
             // Setting value fires OnCameraChanged, which sends SetCamera only if the index differs

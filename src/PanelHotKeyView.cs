@@ -182,7 +182,7 @@ public class PanelHotKeyView : MonoBehaviour
                 {
                     var btnHotKey = btnsHotKey[i].gameObject;
                     var item = AppMain.HotKeyData.data.models[i];
-                    
+                    if (item != null)
                     {
                         btnHotKey.GetComponentInChildren<Text>().text = string.Format("{0} + {1}", AppMain.HotKeyData.data.mainKey, AppMain.HotKeyData.data.models[i].keycode.ToUpper());
                         var tex = LoadUtils.loadTexture(item.icon, false);
@@ -210,7 +210,7 @@ public class PanelHotKeyView : MonoBehaviour
         {
             for (int i = 0; i < AppMain.HotKeyData.data.models.Count; i++)
             {
-                if (i < 8) // 最大8个槽位
+                if (i < 8 && AppMain.HotKeyData.data.models[i] != null) // 最大8个槽位
                 {
                     var item = AppMain.HotKeyData.data.models[i];
                     var tex = LoadUtils.loadTexture(item.icon, false);
@@ -268,16 +268,14 @@ public class PanelHotKeyView : MonoBehaviour
         // Any other roleType flags nothing.
         if (roleType == AppMain.RoleType.Default.ToString()) {
             // VRM模型默认
-            for (int i = 0; i < AppMain.HotKeyData.data.models.Count; i++)
+            for (int i = 0; i < AppMain.HotKeyData.data.models.Count && i < 8; i++)
             {
                 AppMain.ModelHotKey data = AppMain.HotKeyData.data.models[i];
                 
-                if (data.type == AppMain.HotKeyType.L2dAction.ToString())
+                if (data?.type == AppMain.HotKeyType.L2dAction.ToString())
                 {
                     if (i < 5)
                         btnsHotKey[i].transform.GetChild(3).gameObject.SetActive(true);
-                    // Here i is not capped at 8, so models.Count must not exceed
-                    // objHotKeySettings.Length.
                     objHotKeySettings[i].transform.GetChild(3).gameObject.SetActive(true);
                 }
             }
@@ -285,11 +283,11 @@ public class PanelHotKeyView : MonoBehaviour
 
         else if (roleType == AppMain.RoleType.VRM.ToString() || roleType == AppMain.RoleType.MMD.ToString()) {
             // VRM模型自定义
-            for (int i = 0; i < AppMain.HotKeyData.data.models.Count; i++)
+            for (int i = 0; i < AppMain.HotKeyData.data.models.Count && i < 8; i++)
             {
                 AppMain.ModelHotKey data = AppMain.HotKeyData.data.models[i];
 
-                if (data.type == AppMain.HotKeyType.L2dAction.ToString())
+                if (data?.type == AppMain.HotKeyType.L2dAction.ToString())
                 {
                     if (i < 5)
                         btnsHotKey[i].transform.GetChild(3).gameObject.SetActive(true);
@@ -299,17 +297,17 @@ public class PanelHotKeyView : MonoBehaviour
         }
 
         else if (roleType == AppMain.RoleType.Custom.ToString()) {
-            for (int i = 0; i < AppMain.HotKeyData.data.models.Count; i++)
+            for (int i = 0; i < AppMain.HotKeyData.data.models.Count && i < 8; i++)
             {
                 AppMain.ModelHotKey data = AppMain.HotKeyData.data.models[i];
 
-                if (data.type == AppMain.HotKeyType.Action.ToString())
+                if (data?.type == AppMain.HotKeyType.Action.ToString())
                 {
                     if (i < 5)
                         btnsHotKey[i].transform.GetChild(3).gameObject.SetActive(true);
                     objHotKeySettings[i].transform.GetChild(3).gameObject.SetActive(true);
                 }
-                else if (data.type == AppMain.HotKeyType.L2dAction.ToString())
+                else if (data?.type == AppMain.HotKeyType.L2dAction.ToString())
                 {
                     if (i < 5)
                         btnsHotKey[i].transform.GetChild(3).gameObject.SetActive(true);
@@ -320,11 +318,11 @@ public class PanelHotKeyView : MonoBehaviour
 
         else if (roleType == AppMain.RoleType.Live2D.ToString()) {
             // L2d模型自定义
-            for (int i = 0; i < AppMain.HotKeyData.data.models.Count; i++)
+            for (int i = 0; i < AppMain.HotKeyData.data.models.Count && i < 8; i++)
             {
                 AppMain.ModelHotKey data = AppMain.HotKeyData.data.models[i];
 
-                if (data.type == AppMain.HotKeyType.Action.ToString())
+                if (data?.type == AppMain.HotKeyType.Action.ToString())
                 {
                     if(data.mapId != "0") {
                         if (i < 5)
@@ -332,10 +330,10 @@ public class PanelHotKeyView : MonoBehaviour
                         objHotKeySettings[i].transform.GetChild(3).gameObject.SetActive(true);
                     }
                 }
-                else if (data.type == AppMain.HotKeyType.L2dAction.ToString())
+                else if (data?.type == AppMain.HotKeyType.L2dAction.ToString())
                 {
-                    // Contains is a substring test, so roleId "1" also matches mapId "12".
-                    if (!data.mapId.Contains(roleId))
+                    // mapId is "<roleId>:<motion>", so only this role's own motions fit.
+                    if (!data.mapId.StartsWith(roleId + ":"))
                     {
                         if (i < 5)
                             btnsHotKey[i].transform.GetChild(3).gameObject.SetActive(true);

@@ -45,18 +45,38 @@ public class ModelTests : IClassFixture<SignInServer>
     }
 
     // M10: on a VRM role imported without auto-map, the mapping panel picks a blend shape by hand, auto-maps the
-    // rest and saves: the role JSON holds both.
+    // rest and saves: the role JSON holds both. Opened after it for a role stored without a mapping, the panel picks
+    // and clears without a fault.
     [Fact]
     public void ExpressionMappingOfAVrmRoleIsSaved()
     {
-        using var studio = StudioTests.Start();
-        Import(studio, ModelFiles.Vrm());
-        string row = Models + "/" + Saved(studio, "VRMRole.json")["roles"][0]["id"];
-        studio.Send("click UI_root/DoubleButtonBox/btnCancel", "enter " + row, "click " + row + "/HoverMask/btnAnimoji",
-            "set " + Mapping + "/mapperPanel/ExpMapperObj#0/dpShape 2", "click " + Mapping + "/btnAutoMap", "click " + Mapping + "/btnSave");
-        studio.Tree();
-        var map = Saved(studio, "VRMRole.json")["roles"][0]["runtimeConfigInfo"]["mapList"];
-        Assert.Equal((1, 0, 1), ((int)map[0], (int)map[8], (int)map[24]));
+        string row, data;
+        using (var studio = StudioTests.Start())
+        {
+            data = studio.Data;
+            Import(studio, ModelFiles.Vrm());
+            row = Models + "/" + Saved(studio, "VRMRole.json")["roles"][0]["id"];
+            studio.Send("click UI_root/DoubleButtonBox/btnCancel", "enter " + row, "click " + row + "/HoverMask/btnAnimoji",
+                "set " + Mapping + "/mapperPanel/ExpMapperObj#0/dpShape 2", "click " + Mapping + "/btnAutoMap", "click " + Mapping + "/btnSave");
+            studio.Tree();
+            var map = Saved(studio, "VRMRole.json")["roles"][0]["runtimeConfigInfo"]["mapList"];
+            Assert.Equal((1, 0, 1), ((int)map[0], (int)map[8], (int)map[24]));
+            studio.Send("quit");
+            Assert.True(studio.Exited(10));
+        }
+        JObject roles = JObject.Parse(File.ReadAllText(Path.Combine(data, "VRMRole.json")));
+        var plain = (JObject)roles["roles"][0].DeepClone();
+        plain["id"] = "plain";
+        plain.Remove("runtimeConfigInfo");
+        ((JArray)roles["roles"]).Add(plain);
+        File.WriteAllText(Path.Combine(data, "VRMRole.json"), roles.ToString());
+        using var again = StudioTests.Start(data);
+        again.Send("click " + Window + "/Panel_left/toggles1", "click " + Window + "/Panel_display_role/toggles3",
+            "enter " + row, "click " + row + "/HoverMask/btnAnimoji", "click " + Mapping + "/btnExit", "click UI_root/DoubleButtonBox/btnOk",
+            "enter " + Models + "/plain", "click " + Models + "/plain/HoverMask/btnAnimoji", "set " + Mapping + "/mapperPanel/ExpMapperObj#0/dpShape 2",
+            "click " + Mapping + "/btnClear", "click UI_root/DoubleButtonBox/btnOk");
+        Assert.Contains("\n  Panel_display_expMapping\n", again.Tree(Window));
+        Assert.DoesNotContain("[Exception]", again.Output);
     }
 
     // M11: a built-in action plays on the built-in role; an MMD role plays a .vmd imported into its action list.

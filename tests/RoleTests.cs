@@ -116,8 +116,9 @@ public class RoleTests : IClassFixture<SignInServer>
         Assert.Contains("\n  Panel_display_expMapping\n", studio.Tree(Window));
     }
 
-    // M15: the webcam's frame shows on the face-capture preview. With no camera the fault box shows once; its button
-    // and the preview's reconnect button each have the View open the saved camera again.
+    // M15: the webcam's frame shows on the face-capture preview, also when the saved camera is past the camera list
+    // (the first camera is opened and saved). With no camera the fault box shows once; its button and the preview's
+    // reconnect button each have the View open the saved camera again.
     [Fact]
     public void CameraFrameReachesThePreviewAndAFaultAsksToReconnect()
     {
@@ -125,10 +126,13 @@ public class RoleTests : IClassFixture<SignInServer>
         var image = new byte[18 + 48 * 32 * 3];
         (image[2], image[12], image[14], image[16]) = (2, 48, 32, 24); // an uncompressed 48x32 TGA, 24 bits a pixel
         File.WriteAllBytes(frame, image);
-        using (var studio = StudioTests.StartWith("STUDIO_WEBCAM_FRAME", frame))
+        string data = Directory.CreateTempSubdirectory("studio").FullName;
+        File.WriteAllText(Path.Combine(data, "Setting.json"), "{\"cameraIndex\":1,\"cameraShowEnable\":true}");
+        using (var studio = StudioTests.StartWith("STUDIO_WEBCAM_FRAME", frame, data))
         {
             studio.Send("wait 0.5");
             Assert.Contains("camPanel [texture 48x32]", studio.Tree(Window + "/Panel_display_faceCapture"));
+            Assert.Equal(0, (int)JObject.Parse(File.ReadAllText(Path.Combine(data, "Setting.json")))["cameraIndex"]);
         }
         const string noCamera = "[Error] AIHandler: no camera 0 (0 found)";
         using var faulty = StudioTests.StartWith("STUDIO_WEBCAMS", ";");
