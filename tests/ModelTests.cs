@@ -73,7 +73,7 @@ public class ModelTests : IClassFixture<SignInServer>
         using var again = StudioTests.Start(data);
         again.Send("click " + Window + "/Panel_left/toggles1", "click " + Window + "/Panel_display_role/toggles3",
             "enter " + row, "click " + row + "/HoverMask/btnAnimoji", "click " + Mapping + "/btnExit", "click UI_root/DoubleButtonBox/btnOk",
-            "enter " + Models + "/plain", "click " + Models + "/plain/HoverMask/btnAnimoji", "set " + Mapping + "/mapperPanel/ExpMapperObj#0/dpShape 2",
+            "enter " + Models + "/plain", "click " + Models + "/plain/HoverMask/btnAnimoji", "set " + Mapping + "/mapperPanel/ExpMapperObj#0/dpShape 0",
             "click " + Mapping + "/btnClear", "click UI_root/DoubleButtonBox/btnOk");
         Assert.Contains("\n  Panel_display_expMapping\n", again.Tree(Window));
         Assert.DoesNotContain("[Exception]", again.Output);
