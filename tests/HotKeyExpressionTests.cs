@@ -15,7 +15,7 @@ public class HotKeyExpressionTests : IClassFixture<SignInServer>
         return string.Concat(studio.Tree(Slots).Split("objHotKeySettings").Skip(1).Where(slot => slot.Contains("unusable")).Select(slot => slot[0]));
     }
 
-    static JObject Saved(string data, string file) => JObject.Parse(File.ReadAllText(Path.Combine(data, file)));
+    internal static JObject Saved(string data, string file) => JObject.Parse(File.ReadAllText(Path.Combine(data, file)));
 
     // M12: an action dragged onto a slot plays on the role with the in-window Alt+key, and a cleared slot is empty in
     // HotKey.json. An MMD role restored at start marks the slots it cannot use (a Live2D motion's) as choosing it in

@@ -20,6 +20,9 @@ public sealed class SignInServer
         Assert.Equal(0, run.ExitCode);
     }
 
+    /// <summary>Stops the service, as a lost network would; a new SignInServer starts it again.</summary>
+    public static void Stop() => Process.Start("pkill", "-f studio-server/build/bin/Server").WaitForExit();
+
     /// <summary>The code the service sent to the phone number (the user reads it from the SMS).</summary>
     public static string SentCode(string mobile)
     {
@@ -102,7 +105,7 @@ public class LauncherTests : IClassFixture<SignInServer>, IDisposable
     [Fact]
     public void QrErrorStaysOnTheRetryButton()
     {
-        Process.Start("pkill", "-f studio-server/build/bin/Server").WaitForExit();
+        SignInServer.Stop();
         try
         {
             using var launcher = new Studio("FentaRoVirtual");

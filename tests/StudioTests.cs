@@ -108,7 +108,7 @@ public class StudioTests : IClassFixture<SignInServer>
     [Fact]
     public void MaterialDownloadThatFailsEnds()
     {
-        string served = "/tmp/studio-server/data/material/res_52161_v1.zip";
+        string served = Path.Combine(Path.GetDirectoryName(SignInServer.Log), "data/material/res_52161_v1.zip");
         byte[] good = File.ReadAllBytes(served);
         File.WriteAllBytes(served, good.Concat(new byte[] { 0 }).ToArray());
         try
@@ -118,7 +118,7 @@ public class StudioTests : IClassFixture<SignInServer>
                 string data = Directory.CreateTempSubdirectory("studio").FullName;
                 using var studio = Start(data);
                 studio.WaitFor("material id:52161,checksum:");
-                if (!serverUp) System.Diagnostics.Process.Start("pkill", "-f studio-server/build/bin/Server").WaitForExit();
+                if (!serverUp) SignInServer.Stop();
                 studio.Send("wait 1", "context Single/AppManager TestDownload", "wait 3");
                 studio.Tree();
                 string output = studio.Output;

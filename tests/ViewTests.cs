@@ -1,5 +1,4 @@
 using System.IO;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>The View's camera and the face it tracks, in the single-mode program.</summary>
@@ -104,7 +103,7 @@ public class ViewTests : IClassFixture<SignInServer>
         Assert.Contains("LeftEye [turn (10.00, 0.00, 0.00)]", studio.Tree("nvhai(Clone)"));
         studio.Send("set " + editor + "/slidersPanel/cheekBlush/slider 0.35", "click " + editor + "/btnSave");
         studio.Tree();
-        var saved = (string)JObject.Parse(File.ReadAllText(Path.Combine(studio.Data, "Expression.json")))["createsExps"][1]["id"];
+        var saved = (string)HotKeyExpressionTests.Saved(studio.Data, "Expression.json")["createsExps"][1]["id"];
         Choose(studio, 3);
         studio.Send("click " + Window + "/Panel_left/toggles5", "click " + created + "/group/" + saved, "wait 0.3");
         Assert.Equal("Body [eyeLookDown_L 100]", studio.Tree("xionggui2(Clone)/Body").Trim());
